@@ -28,12 +28,11 @@ using JetBrains.Annotations;
 using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using com.beltelor.LORVARELLib.Logger;
-using com.beltelor.LORVARELLib.Logger.Reporting.SentryAPI;
+using static com.beltelor.LORVARELLib.Logger.Reporting.SentryAPI;
 using com.beltelor.LORVARELLib.Reactive;
 using com.beltelor.LORVARELLib.Utilities;
 using UnityEngine;
 using Boolean = System.Boolean;
-using Void = System.Void;
 #pragma warning restore 0168
 
 namespace com.beltelor.LORVARELGame

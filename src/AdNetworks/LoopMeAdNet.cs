@@ -71,7 +71,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       },
 
       // Banner
-      bannerFns: (data, type) => {
+      setupBanners: (data, type) => {
         var isTop = type == BannerCfg.Type.Top;
         bool isShowing = false;
         var banner = new LoopMeBanner(data.cfg.bannerAppKey, isTop, data.bannerListener);
@@ -99,7 +99,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       },
       
       // Interstitial
-      interstitialFns: data => {
+      setupInterstitials: data => {
         var cacheResult = new Subject<CacheResult>();
         var interstitial = new LoopMeInterstitial(
           data.cfg.interstitialAppKey, data.interstitialListener
@@ -117,7 +117,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       },
 
       // Rewarded
-      rewardedFns: data => {
+      setupRewarded: data => {
         var rewarded = new LoopMeInterstitial(data.cfg.rewardedAppKey, data.rewaredListener);
         var onAvailabilityChange = new Subject<CacheResult>();
         Fn<Future<bool>> showAndListenForResult = () =>

@@ -63,7 +63,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
                     return createData(new FactoryData(mobCfg, bannerListener));
                 },
-                createBanner: (data, type) => {
+                setupBanners: (data, type) => {
                     var isTop = type == BannerCfg.Type.Top;
                     var bannerLoaded = new Subject<CacheResult>();
 
@@ -92,7 +92,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
                         bannerLoaded: bannerLoaded
                     );
                 },
-                initInterstitialFns: data => {
+                setupInterstitials: data => {
                     // Only loaded and failed feed the cache result; the interstitial listener
                     // exposes no no-fill event.
                     var cacheResult = new Subject<CacheResult>();

@@ -103,7 +103,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       public readonly SuperAwesomeCfg.BannerSize size;
       private Option<SuperAwesome.SABannerAd> banner;
 
-      public IObservable<CacheResult> events => _events;
+      public LORVARELLib.Reactive.IObservable<CacheResult> events => _events;
       private readonly ISubject<CacheResult> _events = new Subject<CacheResult>();
 
       public SABanner(
@@ -155,7 +155,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     protected class SABannerAggregator {
       private readonly System.Collections.Immutable.ImmutableArray<SABanner> banners;
 
-      public IObservable<CacheResult> loadResult => _loadResult;
+      public LORVARELLib.Reactive.IObservable<CacheResult> loadResult => _loadResult;
 
       private Option<SABanner> active = Option<SABanner>.None;
       private readonly Subject<CacheResult> _loadResult = new Subject<CacheResult>();
@@ -205,9 +205,9 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     }
 
     protected abstract class SAAd : SABase {
-      public readonly IObservable<SuperAwesome.SAEvent> events;
+      public readonly LORVARELLib.Reactive.IObservable<SuperAwesome.SAEvent> events;
       protected readonly ISubject<Unit> _onLoad = new Subject<Unit>();
-      public IObservable<Unit> onLoad => _onLoad;
+      public LORVARELLib.Reactive.IObservable<Unit> onLoad => _onLoad;
       private readonly RxRef<bool> _hasAd = new RxRef<bool>(false);
       public IRxVal<bool> hasAd => _hasAd;
 

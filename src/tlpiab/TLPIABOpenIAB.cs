@@ -2,6 +2,7 @@ namespace com.beltelor.LORVARELGame.tlpiab
 {
     using System;
     using System.Collections.Generic;
+    using System.Collections.Immutable;
     using System.Linq;
     using com.beltelor.LORVARELGame.Analytics;
     using com.beltelor.LORVARELGame.Purchases;
@@ -153,7 +154,7 @@ namespace com.beltelor.LORVARELGame.tlpiab
                 // per IAP is queried.
                 var iapToStoreSkus = iaps.toDict(
                     a => a,
-                    a => a.allSkusForPlatform(Application.platform).ToImmutableList()
+                    a => a.allSkusForPlatform(Application.platform, spVariant.isSome).ToImmutableList()
                 );
 
                 // Reverse map from every known store SKU to its IAP; if two IAPs share a SKU,
