@@ -5,7 +5,8 @@
 //
 // Behaviour: billing is supported. A purchase of a SKU that OpenIABStore.markPaid marked is
 // paid (it becomes owned and purchaseSucceededEvent is raised); a purchase of an owned SKU
-// fails with 7 (item already owned); any other purchase fails with -1005 (user cancelled).
+// fails with 7 (item already owned); any other purchase fails with -1005 (user cancelled), or
+// with the store error that OpenIABStore.failNextPurchaseWith set.
 // queryInventory answers the queried SKUs' details and every owned purchase. consumeProduct
 // removes an owned purchase. restoreTransactions raises transactionRestoredEvent for each owned
 // SKU, then restoreSucceededEvent.
@@ -139,7 +140,11 @@ namespace OnePF {
 
     public static void purchaseProduct(string sku, string developerPayload = "") {
       log($"purchaseProduct: {sku}");
-      if (OpenIABStore.owned.ContainsKey(sku))
+      if (OpenIABStore.purchaseError is var (code, message)) {
+        OpenIABStore.purchaseError = null;
+        failPurchase(code, message);
+      }
+      else if (OpenIABStore.owned.ContainsKey(sku))
         failPurchase(7, "Unable to buy item (response: 7:Item Already Owned)");
       else if (OpenIABStore.paid.Contains(sku)) {
         var purchase = new Purchase(sku, ++OpenIABStore.orders, developerPayload);
@@ -207,6 +212,7 @@ namespace OnePF {
     internal static readonly HashSet<string> paid = new HashSet<string>();
     internal static int failingQueries, orders;
     internal static string queryError;
+    internal static (int, string)? purchaseError;
     static readonly Queue<Action> answers = new Queue<Action>();
 
     /// The store sells `sku` at `price` (the store's price text, e.g. "€0.99").
@@ -225,6 +231,9 @@ namespace OnePF {
       failingQueries = times;
     }
 
+    /// The next purchase fails with the store's error `code` and `message`.
+    public static void failNextPurchaseWith(int code, string message) => purchaseError = (code, message);
+
     public static IEnumerable<string> ownedSkus => owned.Keys.ToList();
 
     /// Answers not delivered yet.
@@ -236,6 +245,7 @@ namespace OnePF {
       paid.Clear();
       failingQueries = orders = 0;
       queryError = null;
+      purchaseError = null;
       answers.Clear();
     }
 
