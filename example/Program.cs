@@ -23,10 +23,10 @@ namespace com.beltelor.LORVARELGame.Example {
   /// frames, and the presses of the debug sequence, which open the debug console. Prints every
   /// console entry as group/name, then runs the entries named on the command line.
   /// </summary>
-  static class Program {
+  public static class Program {
     const string SENTRY_DSN_ENV = "LORVARELGAME_SENTRY_DSN";
 
-    static void Main(string[] args) {
+    public static void Main(string[] args) {
       Application.platform = RuntimePlatform.Android;
       Application.bundleIdentifier = "com.beltelor.example";
       var device = new Device();
@@ -87,8 +87,8 @@ namespace com.beltelor.LORVARELGame.Example {
       foreach (var entry in DConsole.instance.entryNames) Console.WriteLine(entry);
       foreach (var entry in args) Console.WriteLine($"{entry} => {DConsole.instance.run(entry)}");
 
-      // A second of frames in real time, so the requests and coroutines under way finish.
-      for (var i = 0; i < 20; i++) {
+      // With a DSN, a second of frames in real time, so that the ping under way is sent.
+      if (!string.IsNullOrEmpty(dsn)) for (var i = 0; i < 20; i++) {
         Thread.Sleep(50);
         Engine.step(0.05f);
       }

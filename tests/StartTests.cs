@@ -1,0 +1,29 @@
+using System;
+using System.IO;
+using System.Reflection;
+using Xunit;
+
+namespace com.beltelor.LORVARELGame.Tests {
+  public class StartTests : EngineTest {
+    [Fact]
+    public void exampleOpensTheConsoleAndRunsTheNamedEntries() {
+      typeof(LORVARELGame).GetField("gameStartCalled", BindingFlags.Static | BindingFlags.NonPublic)
+        .SetValue(null, false);
+      var output = new StringWriter();
+      var stdout = Console.Out;
+      Console.SetOut(output);
+      try {
+        Example.Program.Main(new[] { "LORVARELGame/GA whitelist", "AdNet Factory/TestNetwork initialized?" });
+      }
+      finally {
+        Console.SetOut(stdout);
+      }
+      var text = output.ToString();
+      Assert.Contains("Debug console open: True", text);
+      Assert.Contains("\nLORVARELGame/App Version\n", text.Replace("\r", ""));
+      Assert.Contains("\nAdNet Factory/TestNetwork init\n", text.Replace("\r", ""));
+      Assert.Contains("LORVARELGame/GA whitelist => DConsoleInvoked", text);
+      Assert.Contains("AdNet Factory/TestNetwork initialized? => True", text);
+    }
+  }
+}
