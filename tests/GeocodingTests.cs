@@ -1,0 +1,78 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using com.beltelor.LORVARELGame.Services;
+using com.beltelor.LORVARELLib.Android.Bindings.com.beltelor.tlplib;
+using com.beltelor.LORVARELLib.Components.DebugConsole;
+using UnityEngine;
+using Xunit;
+
+namespace com.beltelor.LORVARELGame.Tests {
+  // The game, library and engine afresh: static state as in a new process.
+  sealed class Fresh : AssemblyLoadContext {
+    protected override Assembly Load(AssemblyName n) =>
+      n.Name is "Stubs" or "LORVARELLib" or "LORVARELGame"
+        ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, n.Name + ".dll")) : null;
+
+    public Type T(Type t) => LoadFromAssemblyName(t.Assembly.GetName()).GetType(t.FullName);
+    public dynamic S(Type t, string field) => T(t).GetField(field).GetValue(null);
+    public dynamic call(Type t, string m, params object[] a) =>
+      T(t).GetMethods().First(x => x.Name == m && x.GetParameters().Length == a.Length).Invoke(null, a);
+
+    public Fresh(RuntimePlatform p) =>
+      T(typeof(Application)).GetProperty("platform").SetValue(null, Enum.ToObject(T(typeof(RuntimePlatform)), p));
+  }
+
+  public class GeocodingTests : EngineTest {
+    // Plays the phone's Java side.
+    class Phone {
+      public string iso, loc;
+      object currentActivity => this;
+      object getSystemService(string s) => this;
+      string getSimCountryIso() => iso;
+      string getNetworkCountryIso() => "";
+      int getPhoneType() => 1;
+      void countryCodeFromLastKnownLocation(AndroidJavaProxy l) =>
+        l.Invoke(loc == null ? "onError" : "onCountryCode", new object[] { loc ?? "e" });
+    }
+
+    // Console entries are registered once per process: run in a Fresh one.
+    [Fact]
+    public void geocode() {
+      var f = new Fresh(RuntimePlatform.Android);
+      f.call(typeof(AndroidJavaHost), "registerClass", "com.unity3d.player.UnityPlayer", new Phone { iso = "lt" });
+      var device = Activator.CreateInstance(f.T(typeof(LORVARELGeocoder)), true);
+      var noOp = f.S(typeof(LORVARELGeocoderNoOp), "instance");
+      string geo(object g) => f.call(typeof(ITLPGeocoderExts), "geocode", g).value.ToString();
+      string R(string c) => $"Some(Some(GeocodeResult({c})))";
+      var dc = f.S(typeof(DConsole), "instance");
+      Assert.Equal(R("lt"), geo(device));
+      dc.show();
+      foreach (var c in new[] { "us", "in", "br", "uk", "ru" }) {
+        dc.run("ITLPGeocoderExts/" + c);
+        Assert.Equal(R(c), geo(noOp));
+      }
+      Assert.True(f.call(typeof(PlayerPrefs), "HasKey", "ITLPGeocoderExts_countryCodeOverride"));
+      dc.run("ITLPGeocoderExts/reset");
+      Assert.Equal(R("lt"), geo(device));
+      f.call(typeof(Engine), "step", 60f, 3);
+      Assert.Equal("None", geo(noOp));
+    }
+
+    [Theory]
+    [InlineData(false, "br", "de", "Some(None)")]
+    [InlineData(true, "br", "de", "Some(Some(br))")]
+    [InlineData(true, "", "de", "Some(Some(de))")]
+    [InlineData(true, "", null, "Some(None)")]
+    public void countryCode(bool android, string iso, string loc, string expected) {
+      var p = new Phone { iso = iso, loc = loc };
+      foreach (var c in new[] { "com.unity3d.player.UnityPlayer", "com.beltelor.tlplib.LORVARELBridge" })
+        AndroidJavaHost.registerClass(c, p);
+      Application.platform = android ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer;
+      var g = (ITLPGeocoder) Activator.CreateInstance(typeof(LORVARELGeocoder), true);
+      Assert.Equal(expected, g.androidCountryCode.value.ToString());
+    }
+  }
+}

@@ -1,0 +1,105 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.Immutable;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using com.beltelor.LORVARELGame.Vendor.SentryAndroid;
+using com.beltelor.LORVARELLib.Data;
+using com.beltelor.LORVARELLib.Functional;
+using com.beltelor.LORVARELLib.Logger;
+using UnityEngine;
+using Xunit;
+using static com.beltelor.LORVARELLib.Logger.Reporting.SentryAPI;
+using J = UnityEngine.AndroidJavaObject;
+using static com.beltelor.LORVARELGame.Vendor.SentryAndroid.SentryAndroidAPI.EventLevel;
+
+namespace com.beltelor.LORVARELGame.Tests {
+  // Plays java.util.HashMap.
+  class JMap {
+    public readonly Dictionary<object, object> d = new();
+    void put(object k, object v) => d[k] = v;
+    object get(string k) => d.GetValueOrDefault(k);
+    public override string ToString() => string.Join(",", d.Select(kv => $"{kv.Key}={kv.Value}"));
+  }
+
+  public class SentryTests : EngineTest {
+    [Fact]
+    public void sendPing() {
+      var free = new TcpListener(IPAddress.Loopback, 0);
+      free.Start();
+      var port = ((IPEndPoint) free.LocalEndpoint).Port;
+      free.Stop();
+      using var http = new HttpListener();
+      http.Prefixes.Add($"http://127.0.0.1:{port}/");
+      http.Start();
+      var ctx = http.GetContextAsync();
+      Application.platform = RuntimePlatform.Android;
+      var dsn = DSN.fromStr($"http://k@127.0.0.1:{port}/sub/9").rightValue.get;
+      var www = Vendor.SentryAppAggregator.sendPing(dsn, "g", new VersionNumber(1, 2, 3, '_'), Log.defaultLogger);
+      Assert.True(ctx.Wait(5000));
+      var req = ctx.Result.Request;
+      Assert.Equal("/ping", req.Url.AbsolutePath);
+      Assert.Equal("app=g&platform=Android&version=1.2.3", new StreamReader(req.InputStream).ReadToEnd());
+      ctx.Result.Response.Close();
+      Assert.True(www.completion.Wait(5000));
+      Assert.Null(www.error);
+    }
+
+    // instance is fixed once per process: each case runs in a Fresh one.
+    [Theory]
+    [InlineData(RuntimePlatform.Android, true)]
+    [InlineData(RuntimePlatform.LinuxPlayer, false)]
+    public void instanceOnlyOnAndroid(RuntimePlatform p, bool some) =>
+      Assert.Equal(some, new Fresh(p).S(typeof(SentryAndroidAPI), "instance").isSome);
+
+    class SB {
+      public List<string> calls = new();
+      public List<J> levels = new();
+      string getDSN() => "";
+      void setStaticTags(J m) => calls.Add($"T {m.player}");
+      void setStaticExtras(J m) => calls.Add($"E {m.player}");
+      void setUser(string i, string n, string ip, string e, J x) => calls.Add($"U {i}/{n}/{ip}/{e}/{x == null}");
+      object getSentryStackTraceElems(string[] m, string[] f, int[] l) =>
+        $"{string.Join(",", m)}|{string.Join(",", f.Select(s => s ?? "null"))}|{string.Join(",", l)}";
+      void report(J st, string msg, J lv, string c, J t, J x) {
+        levels.Add(lv);
+        calls.Add($"R {st.player} {msg} {c} {t.player} {x.player}");
+      }
+    }
+
+    // Built by its private constructor, as instance does.
+    [Fact]
+    public void createOnError() {
+      var sb = new SB();
+      AndroidJavaHost.registerClass("com.beltelor.sentry_android.SentryAndroidBridge", sb);
+      AndroidJavaHost.registerConstructor("java.util.HashMap", _ => new JMap());
+      var bridge = (SentryAndroidAPI.IBridge) Activator.CreateInstance(typeof(SentryAndroidAPI).GetNestedTypes(BindingFlags.NonPublic)[0], true);
+      var n = 0;
+      var onError = bridge.createOnError(new SendOnErrorData(
+        new ExtraData(add => add($"k{++n}", "v"), add => add("x", $"{n}")),
+        F.some(new UserInterface(F.some(new UserInterface.Id("7")), F.some("u"), F.some(new UserInterface.IpAddress("ip")), default, new Dictionary<string, string>())),
+        new Dictionary<string, Tag> { { "a", new Tag("1") } }, new Dictionary<string, string> { { "b", "2" } }
+      ));
+      BacktraceElem be(string m, int line) =>
+        new(m, line < 0 ? F.none<BacktraceElem.FileInfo>() : F.some(new BacktraceElem.FileInfo("g.cs", line)));
+      onError(new(LogType.Error, "m1", ImmutableList.Create(be("UnityEngine.Debug.LogError", -1), be("G.f", 7))));
+      onError(new(LogType.Warning, "m2", ImmutableList.Create(be("UnityEngine.Debug.Log", -1))));
+      const string screen = "Screen:Orientation=Portrait,Screen:Resolution=1080x1920";
+      Assert.Equal(new[] {
+        "T a=1", "E b=2", "U 7/u/ip//True",
+        $"R UnityEngine.Debug.LogError,G.f|null,g.cs|-1,7 m1 G.f {screen},k1=v x=1",
+        $"R UnityEngine.Debug.Log|null|-1 m2 unknown {screen},k2=v x=2"
+      }, sb.calls);
+      Assert.Equal(new[] { ERROR.java, WARNING.java }, sb.levels);
+    }
+
+    [Fact]
+    public void eventLevel() {
+      Assert.Equal(new[] { DEBUG, INFO, WARNING, ERROR, FATAL }, Enum.GetValues<LogLevel>().Select(fromLogLevel));
+      Assert.Throws<ArgumentOutOfRangeException>(() => fromLogLevel((LogLevel) 9));
+    }
+  }
+}
