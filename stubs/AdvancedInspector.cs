@@ -14,8 +14,6 @@ namespace AdvancedInspector {
       Type = type;
       Message = message;
     }
-
-    public override string ToString() => $"{Type}: {Message}";
   }
 
   [AttributeUsage(AttributeTargets.Class | AttributeTargets.Struct)]

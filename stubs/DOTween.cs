@@ -1,27 +1,25 @@
-// Stand-in for DOTween (DG.Tweening): Tween, Tweener, Sequence and DOTween.Sequence(). Nothing
-// animates here; a Sequence keeps the tweens appended to it in order.
+// Stand-in for DOTween (DG.Tweening): Tweener, Sequence and DOTween.Sequence(). Nothing
+// animates here; a Sequence keeps the tweeners appended to it in order.
 using System.Collections.Generic;
 
 namespace DG.Tweening {
-  public abstract class Tween {
+  public class Tweener {
     public object id;
-  }
 
-  public class Tweener : Tween {
     /// Stand-in only: DOTween makes tweeners through its shortcuts, which are not here.
-    public Tweener(object id = null) { this.id = id; }
+    public Tweener(object id) { this.id = id; }
   }
 
-  public sealed class Sequence : Tween {
-    readonly List<Tween> _tweens = new List<Tween>();
+  public sealed class Sequence {
+    readonly List<Tweener> _tweens = new List<Tweener>();
 
     internal Sequence() { }
 
-    /// Stand-in only: the appended tweens, in order.
-    public IReadOnlyList<Tween> tweens => _tweens;
+    /// Stand-in only: the appended tweeners, in order.
+    public IReadOnlyList<Tweener> tweens => _tweens;
 
     /// `t` plays after everything appended before it.
-    public Sequence Append(Tween t) {
+    public Sequence Append(Tweener t) {
       _tweens.Add(t);
       return this;
     }

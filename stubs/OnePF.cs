@@ -9,7 +9,7 @@
 // with the store error that OpenIABStore.failNextPurchaseWith set.
 // queryInventory answers the queried SKUs' details and every owned purchase. consumeProduct
 // removes an owned purchase. restoreTransactions raises transactionRestoredEvent for each owned
-// SKU, then restoreSucceededEvent.
+// SKU.
 //
 // Delivery: as on a device, where the store answers through UnitySendMessage, every answer is
 // queued and raised by a live OpenIABEventManager in its Update, that is on the next
@@ -38,51 +38,25 @@ namespace OnePF {
   }
 
   public class SkuDetails {
-    public string ItemType { get; private set; }
-    public string Sku { get; private set; }
-    public string Price { get; private set; }
-    public string Title { get; private set; }
-    public string Description { get; private set; }
+    public string Sku { get; }
+    public string Price { get; }
 
-    internal SkuDetails(string sku, string price, string title) {
-      ItemType = "inapp";
+    internal SkuDetails(string sku, string price) {
       Sku = sku;
       Price = price;
-      Title = title;
-      Description = "";
     }
 
-    public override string ToString() =>
-      $"[SkuDetails: type = {ItemType}, SKU = {Sku}, title = {Title}, price = {Price}, description = {Description}]";
+    public override string ToString() => $"[SkuDetails: SKU = {Sku}, price = {Price}]";
   }
 
   public class Purchase {
-    public string ItemType { get; private set; }
-    public string OrderId { get; private set; }
-    public string PackageName { get; private set; }
-    public string Sku { get; private set; }
-    public long PurchaseTime { get; private set; }
-    /// 0 purchased, 1 cancelled, 2 refunded.
-    public int PurchaseState { get; private set; }
-    public string DeveloperPayload { get; private set; }
-    public string Token { get; private set; }
-    public string AppstoreName { get; private set; }
+    public string Sku { get; }
+    /// 0 purchased, 1 cancelled, 2 refunded; every purchase here is purchased.
+    public int PurchaseState => 0;
 
-    internal Purchase(string sku, int orderNo, string payload) {
-      ItemType = "inapp";
-      OrderId = $"GPA.0000-0000-0000-{orderNo:D5}";
-      PackageName = Application.bundleIdentifier;
-      Sku = sku;
-      PurchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-      PurchaseState = 0;
-      DeveloperPayload = payload;
-      Token = $"token-{sku}-{orderNo}";
-      AppstoreName = OpenIAB_Android.STORE_GOOGLE;
-    }
+    internal Purchase(string sku) { Sku = sku; }
 
-    public override string ToString() =>
-      $"SKU:{Sku};OrderId:{OrderId};PackageName:{PackageName};PurchaseTime:{PurchaseTime};" +
-      $"PurchaseState:{PurchaseState};DeveloperPayload:{DeveloperPayload};Token:{Token};AppstoreName:{AppstoreName}";
+    public override string ToString() => $"SKU:{Sku};PurchaseState:{PurchaseState}";
   }
 
   public class Inventory {
@@ -97,8 +71,6 @@ namespace OnePF {
     public List<Purchase> GetAllPurchases() => purchaseMap.Values.ToList();
     public List<SkuDetails> GetAllAvailableSkus() => skuMap.Values.ToList();
     public Purchase GetPurchase(string sku) => purchaseMap.TryGetValue(sku, out var p) ? p : null;
-    public SkuDetails GetSkuDetails(string sku) => skuMap.TryGetValue(sku, out var d) ? d : null;
-    public bool HasPurchase(string sku) => purchaseMap.ContainsKey(sku);
 
     public override string ToString() =>
       "{purchaseMap:{" + string.Join(",", purchaseMap.Select(kv => $"\"{kv.Key}\":{{{kv.Value}}}")) + "}," +
@@ -109,16 +81,12 @@ namespace OnePF {
     static bool debugLogging;
     static string debugTag = "OpenIAB";
 
-    /// The options of the last init.
-    public static Options options { get; private set; }
-
     public static void enableDebugLogging(bool enabled, string tag) {
       debugLogging = enabled;
       debugTag = tag;
     }
 
     public static void init(Options options) {
-      OpenIAB.options = options;
       log($"init: stores {string.Join(", ", options.availableStoreNames)}");
       OpenIABStore.answer(() => OpenIABEventManager.billingSupported());
     }
@@ -138,7 +106,7 @@ namespace OnePF {
       OpenIABStore.answer(() => OpenIABEventManager.queryInventorySucceeded(inventory));
     }
 
-    public static void purchaseProduct(string sku, string developerPayload = "") {
+    public static void purchaseProduct(string sku) {
       log($"purchaseProduct: {sku}");
       if (OpenIABStore.purchaseError is var (code, message)) {
         OpenIABStore.purchaseError = null;
@@ -147,7 +115,7 @@ namespace OnePF {
       else if (OpenIABStore.owned.ContainsKey(sku))
         failPurchase(7, "Unable to buy item (response: 7:Item Already Owned)");
       else if (OpenIABStore.paid.Contains(sku)) {
-        var purchase = new Purchase(sku, ++OpenIABStore.orders, developerPayload);
+        var purchase = new Purchase(sku);
         OpenIABStore.owned[sku] = purchase;
         OpenIABStore.answer(() => OpenIABEventManager.purchaseSucceeded(purchase));
       }
@@ -171,7 +139,6 @@ namespace OnePF {
       log("restoreTransactions");
       foreach (var sku in OpenIABStore.owned.Keys.ToList())
         OpenIABStore.answer(() => OpenIABEventManager.transactionRestored(sku));
-      OpenIABStore.answer(() => OpenIABEventManager.restoreSucceeded());
     }
 
     static void log(string message) {
@@ -190,7 +157,6 @@ namespace OnePF {
     public static event Action<Purchase> consumePurchaseSucceededEvent;
     public static event Action<string> consumePurchaseFailedEvent;
     public static event Action<string> transactionRestoredEvent;
-    public static event Action restoreSucceededEvent;
 
     internal static void billingSupported() => billingSupportedEvent?.Invoke();
     internal static void queryInventorySucceeded(Inventory i) => queryInventorySucceededEvent?.Invoke(i);
@@ -200,7 +166,6 @@ namespace OnePF {
     internal static void consumePurchaseSucceeded(Purchase p) => consumePurchaseSucceededEvent?.Invoke(p);
     internal static void consumePurchaseFailed(string error) => consumePurchaseFailedEvent?.Invoke(error);
     internal static void transactionRestored(string sku) => transactionRestoredEvent?.Invoke(sku);
-    internal static void restoreSucceeded() => restoreSucceededEvent?.Invoke();
 
     void Update() => OpenIABStore.deliver();
   }
@@ -210,20 +175,19 @@ namespace OnePF {
     internal static readonly Dictionary<string, SkuDetails> skus = new Dictionary<string, SkuDetails>();
     internal static readonly Dictionary<string, Purchase> owned = new Dictionary<string, Purchase>();
     internal static readonly HashSet<string> paid = new HashSet<string>();
-    internal static int failingQueries, orders;
+    internal static int failingQueries;
     internal static string queryError;
     internal static (int, string)? purchaseError;
     static readonly Queue<Action> answers = new Queue<Action>();
 
     /// The store sells `sku` at `price` (the store's price text, e.g. "€0.99").
-    public static void addSku(string sku, string price, string title = "") =>
-      skus[sku] = new SkuDetails(sku, price, title == "" ? sku : title);
+    public static void addSku(string sku, string price) => skus[sku] = new SkuDetails(sku, price);
 
     /// The user pays for every purchase of `sku`.
     public static void markPaid(string sku) => paid.Add(sku);
 
     /// The user already owns `sku`.
-    public static void addOwned(string sku) => owned[sku] = new Purchase(sku, ++orders, "");
+    public static void addOwned(string sku) => owned[sku] = new Purchase(sku);
 
     /// The next `times` inventory queries fail with `error`.
     public static void failQueriesWith(string error, int times) {
@@ -236,14 +200,11 @@ namespace OnePF {
 
     public static IEnumerable<string> ownedSkus => owned.Keys.ToList();
 
-    /// Answers not delivered yet.
-    public static int pendingAnswers => answers.Count;
-
     public static void reset() {
       skus.Clear();
       owned.Clear();
       paid.Clear();
-      failingQueries = orders = 0;
+      failingQueries = 0;
       queryError = null;
       purchaseError = null;
       answers.Clear();

@@ -1,6 +1,6 @@
 // Stand-in for the RevMob Unity SDK (global classes RevMob, RevMobBanner, RevMobFullscreen).
-// There is no ad server: an ad is created by the game, and its load result, clicks, closes and
-// the rewarded video's end come when the host (a test or the example) calls the stand-in-only
+// There is no ad server: an ad is created by the game, and the session start, its load result
+// and the rewarded video's end come when the host (a test or the example) calls the stand-in-only
 // members of RevMobHost / the ad objects.
 //
 // The SDK calls back the listener GameObject named in RevMob.Start, as the Unity plugin does,
@@ -8,12 +8,9 @@
 // so each receiving method takes (string arg). The messages, each sent at once (synchronously)
 // from the call that causes it:
 //   SessionIsStarted(string "")             RevMobHost.startSession()
-//   SessionNotStarted(string error)         RevMobHost.failSession(error)
 //   AdDidReceive(string adType)             banner / fullscreen loaded: hostReceive()
 //   AdDidFail(string adType)                banner / fullscreen failed to load: hostFail()
 //   AdDisplayed(string adType)              Show() on a loaded ad (or on its load after Show())
-//   UserClickedInTheAd(string adType)       hostClick()
-//   UserClosedTheAd(string adType)          hostClose()
 //   VideoStarted(string "")                 ShowVideo() on a loaded fullscreen
 //   RewardedVideoLoaded(string "")          rewarded video loaded: hostReceive()
 //   RewardedVideoNotCompletelyLoaded(string "")  rewarded video failed to load: hostFail()
@@ -106,14 +103,6 @@ public abstract class RevMobAd {
     send(failedMessage, adType);
   }
 
-  public void hostClick() => send("UserClickedInTheAd", adType);
-
-  public void hostClose() {
-    if (isReleased) return;
-    isShown = false;
-    send("UserClosedTheAd", adType);
-  }
-
   public void Hide() {
     showWhenLoaded = false;
     isShown = false;
@@ -188,7 +177,7 @@ public static class RevMobHost {
   internal static readonly List<RevMobFullscreen> _fullscreens = new List<RevMobFullscreen>();
 
   /// The last session RevMob.Start returned.
-  public static RevMob session { get; internal set; }
+  internal static RevMob session;
   public static bool sessionStarted { get; private set; }
   /// Ads in the order the game created them (CreateFullscreen and CreateRewardedVideo both).
   public static IReadOnlyList<RevMobBanner> banners => _banners;
@@ -198,8 +187,6 @@ public static class RevMobHost {
     sessionStarted = true;
     session.send("SessionIsStarted", "");
   }
-
-  public static void failSession(string error) => session.send("SessionNotStarted", error);
 
   public static void reset() {
     session = null;

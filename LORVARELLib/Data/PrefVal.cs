@@ -54,9 +54,8 @@ namespace com.beltelor.LORVARELLib.Data {
       create(key, defaultValue, PrefValRW.boolean, saveOnEveryWrite);
 
     /// <summary>Starts as the empty set when nothing is stored.</summary>
-    public PrefVal<ImmutableHashSet<A>> hashSet<A>(
-      string key, ISerializedRW<A> rw, bool saveOnEveryWrite = true
-    ) => create(key, ImmutableHashSet<A>.Empty, PrefValRW.hashSet(rw), saveOnEveryWrite);
+    public PrefVal<ImmutableHashSet<A>> hashSet<A>(string key, ISerializedRW<A> rw) =>
+      create(key, ImmutableHashSet<A>.Empty, PrefValRW.hashSet(rw));
 
     /// <summary>Without loadOnConstruction the stored value is read on first use.</summary>
     public PrefVal<A> create<A>(

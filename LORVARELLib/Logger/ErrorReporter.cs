@@ -29,9 +29,6 @@ namespace com.beltelor.LORVARELLib.Logger {
         this.message = message;
         this.backtrace = backtrace;
       }
-
-      public override string ToString() =>
-        $"{nameof(ErrorData)}[{errorType}: {message}, {backtrace.Count} frames]";
     }
 
     public delegate void OnError(ErrorData data);

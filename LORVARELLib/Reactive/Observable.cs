@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 namespace com.beltelor.LORVARELLib.Reactive {
   public interface ISubscription {
-    bool isSubscribed { get; }
     void unsubscribe();
   }
 
@@ -35,7 +34,7 @@ namespace com.beltelor.LORVARELLib.Reactive {
     sealed class Subscription : ISubscription {
       readonly Observable<A> owner;
       public readonly Act<A> onEvent;
-      public bool isSubscribed { get; private set; } = true;
+      public bool isSubscribed = true;
 
       public Subscription(Observable<A> owner, Act<A> onEvent) {
         this.owner = owner;
@@ -88,7 +87,6 @@ namespace com.beltelor.LORVARELLib.Reactive {
     sealed class JoinedSubscription : ISubscription {
       readonly ISubscription s1, s2;
       public JoinedSubscription(ISubscription s1, ISubscription s2) { this.s1 = s1; this.s2 = s2; }
-      public bool isSubscribed => s1.isSubscribed || s2.isSubscribed;
       public void unsubscribe() { s1.unsubscribe(); s2.unsubscribe(); }
     }
   }
@@ -115,13 +113,14 @@ namespace com.beltelor.LORVARELLib.Reactive {
     sealed class CountedSubscription : ISubscription {
       readonly DerivedObservable<A> owner;
       readonly ISubscription inner;
+      bool done;
       public CountedSubscription(DerivedObservable<A> owner, ISubscription inner) {
         this.owner = owner;
         this.inner = inner;
       }
-      public bool isSubscribed => inner.isSubscribed;
       public void unsubscribe() {
-        if (!inner.isSubscribed) return;
+        if (done) return;
+        done = true;
         inner.unsubscribe();
         if (--owner.count == 0) {
           owner.sourceSub.unsubscribe();

@@ -29,7 +29,6 @@ namespace com.beltelor.LORVARELLib.Utilities {
         case LogType.Warning: Debug.LogWarning(msg); break;
         case LogType.Log: Debug.Log(msg); break;
         case LogType.Exception: Debug.LogException(new Exception($"{msg}")); break;
-        default: throw new ArgumentOutOfRangeException(nameof(type), type, null);
       }
     }
   }

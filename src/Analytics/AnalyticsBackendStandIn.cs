@@ -6,7 +6,7 @@ using System.Collections.Immutable;
 
 namespace com.beltelor.LORVARELGame.Analytics {
   public sealed class AnalyticsBackendStandIn : IAnalyticsBackend {
-    public readonly string name;
+    readonly string name;
     readonly List<AnalyticsEvent> _sent = new List<AnalyticsEvent>();
 
     public AnalyticsBackendStandIn(string name) {
@@ -23,7 +23,5 @@ namespace com.beltelor.LORVARELGame.Analytics {
       Console.WriteLine($"[analytics] {answer}");
       return answer;
     }
-
-    public override string ToString() => $"{nameof(AnalyticsBackendStandIn)}({name}, {_sent.Count} sent)";
   }
 }

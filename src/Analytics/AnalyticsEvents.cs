@@ -63,8 +63,6 @@ namespace com.beltelor.LORVARELGame.Analytics {
         this.code = code;
         this.message = message;
       }
-
-      public override string ToString() => $"{nameof(Error)}({code}: {message})";
     }
 
     public AE_TLPIAB_Purchase(string sku, Option<Error> error) : base(

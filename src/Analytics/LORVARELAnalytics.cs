@@ -30,25 +30,17 @@ namespace com.beltelor.LORVARELGame.Analytics {
       if (sentToGA) ga.send(e);
       var crunchyAnswer = crunchy.send(e);
       if (Log.isVerbose) Log.verbose($"[{nameof(LORVARELAnalytics)}] {e}, GA: {sentToGA}");
-      return new ReportResult(e, sentToGA, F.lazy(() => crunchyAnswer));
+      return new ReportResult(F.lazy(() => crunchyAnswer));
     }
 
     /// <summary>What became of a reported event; the debug console shows it.</summary>
     public struct ReportResult {
-      public readonly AnalyticsEvent e;
-      public readonly bool sentToGA;
       /// <summary>What Crunchy answered to the event.</summary>
       public readonly LazyVal<string> crunchyResult;
 
-      public ReportResult(AnalyticsEvent e, bool sentToGA, LazyVal<string> crunchyResult) {
-        this.e = e;
-        this.sentToGA = sentToGA;
-        this.crunchyResult = crunchyResult;
-      }
+      public ReportResult(LazyVal<string> crunchyResult) { this.crunchyResult = crunchyResult; }
 
-      public override string ToString() =>
-        $"{nameof(ReportResult)}[{e}, GA: {(sentToGA ? "sent" : "not whitelisted")}, " +
-        $"Crunchy: {crunchyResult.get}]";
+      public override string ToString() => crunchyResult.get;
     }
   }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using com.beltelor.LORVARELGame.Purchases.sweet_pricing;
 using com.beltelor.LORVARELLib.Concurrent;
@@ -9,8 +8,6 @@ namespace com.beltelor.LORVARELGame.sweet_pricing {
   /// views and purchases for it.
   /// </summary>
   public interface ISweetPricing {
-    AppKey key { get; }
-    IDictionary<string, string> traits { get; }
     Future<Variant> fetch(StoreId id);
     void trackViewStore(Variant variant, IEnumerable<Properties> productsList);
     void trackPurchase(SPSku sku);
@@ -35,16 +32,12 @@ namespace com.beltelor.LORVARELGame.sweet_pricing {
   }
 
   /// <summary>The store the prices are for, e.g. "google".</summary>
-  public struct StoreId : IEquatable<StoreId> {
+  public struct StoreId {
     public readonly string id;
 
     public StoreId(string id) {
       this.id = id;
     }
-
-    public bool Equals(StoreId other) => string.Equals(id, other.id);
-    public override bool Equals(object obj) => obj is StoreId && Equals((StoreId) obj);
-    public override int GetHashCode() => id != null ? id.GetHashCode() : 0;
 
     public override string ToString() => $"{nameof(StoreId)}({id})";
   }

@@ -23,7 +23,5 @@ namespace com.beltelor.LORVARELGame.unity_serialization {
     // field stays null, which means none too.
     public static implicit operator Option<SweetPricingGroup>(SweetPricingGroupOption o) =>
       o == null ? Option<SweetPricingGroup>.None : o.value;
-
-    public override string ToString() => value.ToString();
   }
 }

@@ -53,32 +53,21 @@ namespace UnityEngine {
     public static bool isDebugBuild { get; set; }
 
     public static void Log(object message) => log(LogType.Log, message);
-    public static void Log(object message, Object context) => log(LogType.Log, message);
     public static void LogWarning(object message) => log(LogType.Warning, message);
-    public static void LogWarning(object message, Object context) => log(LogType.Warning, message);
     public static void LogError(object message) => log(LogType.Error, message);
-    public static void LogError(object message, Object context) => log(LogType.Error, message);
     public static void LogAssertion(object message) => log(LogType.Assert, message);
-    public static void LogException(Exception exception) => logException(exception);
-    public static void LogException(Exception exception, Object context) => logException(exception);
 
-    static void log(LogType type, object message) {
-      var condition = message == null ? "Null" : message.ToString();
-      write(condition, stackTraceOfCaller(), type);
-    }
+    public static void LogException(Exception e) =>
+      write($"{e.GetType().Name}: {e.Message}", unityStackTrace(new StackTrace(e, true)), LogType.Exception);
 
-    static void logException(Exception e) {
-      var condition = $"{e.GetType().Name}: {e.Message}";
-      write(condition, unityStackTrace(new StackTrace(e, true)), LogType.Exception);
-    }
+    /// The stack trace starts at the public Debug method.
+    static void log(LogType type, object message) =>
+      write(message == null ? "Null" : message.ToString(), unityStackTrace(new StackTrace(1, true)), type);
 
     static void write(string condition, string stackTrace, LogType type) {
       Console.Out.WriteLine(condition);
       Application.raiseLog(condition, stackTrace, type);
     }
-
-    /// The caller's stack in Unity's format, starting at the public Debug method.
-    static string stackTraceOfCaller() => unityStackTrace(new StackTrace(2, true));
 
     /// Unity writes one frame per line: `Type:Method(ParamType, ...) (at file:line)`.
     static string unityStackTrace(StackTrace trace) {

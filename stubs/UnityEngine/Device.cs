@@ -48,11 +48,9 @@ namespace UnityEngine {
     static readonly Dictionary<string, object> values = new Dictionary<string, object>();
 
     public static void SetInt(string key, int value) => values[key] = value;
-    public static void SetFloat(string key, float value) => values[key] = value;
     public static void SetString(string key, string value) => values[key] = value;
-    public static int GetInt(string key, int defaultValue = 0) => get(key, defaultValue);
-    public static float GetFloat(string key, float defaultValue = 0f) => get(key, defaultValue);
-    public static string GetString(string key, string defaultValue = "") => get(key, defaultValue);
+    public static int GetInt(string key) => get(key, 0);
+    public static string GetString(string key) => get(key, "");
     public static bool HasKey(string key) => values.ContainsKey(key);
     public static void DeleteKey(string key) => values.Remove(key);
     public static void DeleteAll() => values.Clear();
@@ -72,10 +70,7 @@ namespace UnityEngine {
     static Press press;
 
     public static Vector3 mousePosition { get; private set; }
-    public static int touchCount => 0;
     public static bool GetMouseButtonDown(int button) => button == 0 && press == Press.Down;
-    public static bool GetMouseButton(int button) => button == 0 && press == Press.Down;
-    public static bool GetMouseButtonUp(int button) => button == 0 && press == Press.Up;
 
     /// Stand-in only: a tap at this screen point.
     public static void hostPressMouse(Vector2 screenPosition) => pending.Enqueue(screenPosition);
@@ -92,7 +87,7 @@ namespace UnityEngine {
     internal static void reset() {
       pending.Clear();
       press = Press.None;
-      mousePosition = Vector3.zero;
+      mousePosition = default;
     }
   }
 }

@@ -1,7 +1,6 @@
-// Stand-in for UnityEngine's scene objects: Object, GameObject, Component, Transform, Behaviour,
-// MonoBehaviour, and Resources (a registered asset, or a blank placeholder for missing art).
-// Message methods (Awake, OnEnable, Start, Update, OnDisable, OnDestroy) are found by reflection
-// at any access level, as Unity does.
+// Stand-in for UnityEngine's scene objects: Object, GameObject, Component, Transform,
+// MonoBehaviour, and Resources (a blank placeholder for missing art). The message methods
+// called (Awake, Update) are found by reflection at any access level, as Unity does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -10,18 +9,12 @@ using System.Reflection;
 
 namespace UnityEngine {
   public class Object {
-    static int lastInstanceId;
-    int instanceId = ++lastInstanceId;
     internal bool isDestroyed;
 
-    public virtual string name { get; set; }
-
-    public int GetInstanceID() => instanceId;
-
-    public override string ToString() => $"{name} ({GetType().FullName})";
+    public string name { get; set; }
 
     public override bool Equals(object other) => other is Object o ? this == o : other == null && isDestroyed;
-    public override int GetHashCode() => instanceId;
+    public override int GetHashCode() => base.GetHashCode();
 
     /// A destroyed object compares equal to null, as in Unity.
     public static bool operator ==(Object a, Object b) {
@@ -32,56 +25,26 @@ namespace UnityEngine {
     }
 
     public static bool operator !=(Object a, Object b) => !(a == b);
-    public static implicit operator bool(Object o) => o != null;
 
-    internal Object shallowClone() {
-      var clone = (Object) MemberwiseClone();
-      clone.instanceId = ++lastInstanceId;
-      return clone;
-    }
+    internal Object shallowClone() => (Object) MemberwiseClone();
 
-    /// Copies a GameObject with its children and components (or the GameObject of a component,
-    /// returning the copied component); references inside the copy to objects of the original
-    /// hierarchy point to their copies.
-    public static T Instantiate<T>(T original) where T : Object {
-      switch (original) {
-        case GameObject go: return (T) (Object) Objects.instantiate(go).Item1;
-        case Component c:
-          var (_, map) = Objects.instantiate(c.gameObject);
-          return (T) map[c];
-        default: return (T) original.shallowClone();
-      }
-    }
+    /// Copies the component's GameObject with its children and components, returning the copied
+    /// component; references inside the copy to objects of the original hierarchy point to
+    /// their copies.
+    public static T Instantiate<T>(T original) where T : Component =>
+      (T) Objects.instantiate(original.gameObject)[original];
 
-    public static void Destroy(Object obj) {
-      switch (obj) {
-        case null: return;
-        case GameObject go: Objects.destroy(go); break;
-        case Transform t: Debug.LogError("Destroying the transform component is not permitted. Cannot destroy " + t.name); break;
-        case Component c: Objects.destroy(c); break;
-        default: obj.isDestroyed = true; break;
-      }
-    }
-
-    /// There are no scene loads here, so every object already lives until destroyed; the flag is
-    /// kept as Unity keeps it.
-    public static void DontDestroyOnLoad(Object target) {
-      switch (target) {
-        case GameObject go: go.dontDestroyOnLoad = true; break;
-        case Component c: c.gameObject.dontDestroyOnLoad = true; break;
-      }
-    }
+    /// There are no scene loads here, so every object already lives until the host resets.
+    public static void DontDestroyOnLoad(Object target) { }
   }
 
   public sealed class GameObject : Object {
     internal readonly List<Component> components = new List<Component>();
-    internal bool dontDestroyOnLoad;
-    string _name;
 
     public GameObject() : this("New Game Object") { }
 
     public GameObject(string name) {
-      _name = name;
+      this.name = name;
       activeSelf = true;
       transform = new Transform();
       transform.gameObject = this;
@@ -89,47 +52,33 @@ namespace UnityEngine {
       Objects.gameObjects.Add(this);
     }
 
-    public override string name { get => _name; set => _name = value; }
-    public Transform transform { get; private set; }
-    public GameObject gameObject => this;
-    public bool activeSelf { get; private set; }
+    public Transform transform { get; }
+    public bool activeSelf { get; internal set; }
     public bool activeInHierarchy =>
       !isDestroyed && activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
-    public T AddComponent<T>() where T : Component => (T) AddComponent(typeof(T));
-
-    public Component AddComponent(Type type) {
-      var component = (Component) Activator.CreateInstance(type, true);
+    public T AddComponent<T>() where T : Component {
+      var component = (T) Activator.CreateInstance(typeof(T), true);
       component.gameObject = this;
       components.Add(component);
-      if (component is Behaviour b) Objects.behaviours.Add(b);
-      if (activeInHierarchy) Objects.activate(component);
+      if (component is MonoBehaviour b) Objects.behaviours.Add(b);
+      if (activeInHierarchy) Objects.awaken(component);
       return component;
     }
 
-    public T GetComponent<T>() => (T) (object) GetComponent(typeof(T));
-    public Component GetComponent(Type type) => components.FirstOrDefault(type.IsInstanceOfType);
+    public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
 
     public void SetActive(bool value) {
-      if (value == activeSelf) return;
-      var wasActive = activeInHierarchy;
       activeSelf = value;
-      if (activeInHierarchy != wasActive) Objects.activeChanged(this, activeInHierarchy);
+      if (activeInHierarchy) Objects.awaken(this);
     }
-
-    internal void activeSelfSilently(bool value) => activeSelf = value;
 
     /// Calls the method of that name on every MonoBehaviour of this object.
     public void SendMessage(string methodName, object value) {
-      var received = false;
       foreach (var behaviour in components.OfType<MonoBehaviour>().ToArray()) {
-        var method = Objects.findMethod(behaviour.GetType(), methodName, value == null ? -1 : 1);
-        if (method == null) continue;
-        var parameters = method.GetParameters();
-        method.Invoke(behaviour, parameters.Length == 0 ? new object[0] : new[] { value });
-        received = true;
+        var method = Objects.findMethod(behaviour.GetType(), methodName);
+        method?.Invoke(behaviour, method.GetParameters().Length == 0 ? null : new[] { value });
       }
-      if (!received) Debug.LogError($"SendMessage {methodName} has no receiver!");
     }
 
     /// The first active object of that name.
@@ -142,92 +91,36 @@ namespace UnityEngine {
 
     public GameObject gameObject { get; internal set; }
     public Transform transform => gameObject.transform;
-    public override string name { get => gameObject.name; set => gameObject.name = value; }
-
-    public T GetComponent<T>() => gameObject.GetComponent<T>();
-    public Component GetComponent(Type type) => gameObject.GetComponent(type);
   }
 
   public class Transform : Component {
     internal readonly List<Transform> children = new List<Transform>();
 
-    public Transform parent {
-      get => _parent;
-      set => SetParent(value);
-    }
-    Transform _parent;
+    public Transform parent { get; internal set; }
 
-    public int childCount => children.Count;
-    public Transform GetChild(int index) => children[index];
-
-    public void SetParent(Transform newParent) => SetParent(newParent, true);
-
-    internal void parentSilently(Transform newParent) {
-      _parent = newParent;
-      newParent.children.Add(this);
-    }
-
-    public void SetParent(Transform newParent, bool worldPositionStays) {
-      var wasActive = gameObject.activeInHierarchy;
-      _parent?.children.Remove(this);
-      _parent = newParent;
+    public void SetParent(Transform newParent) {
+      parent?.children.Remove(this);
+      parent = newParent;
       newParent?.children.Add(this);
-      if (gameObject.activeInHierarchy != wasActive) Objects.activeChanged(gameObject, !wasActive);
+      if (gameObject.activeInHierarchy) Objects.awaken(gameObject);
     }
   }
 
-  public class Behaviour : Component {
-    bool _enabled = true;
-    internal bool started;
-
-    public bool enabled {
-      get => _enabled;
-      set {
-        if (value == _enabled) return;
-        _enabled = value;
-        if (gameObject.activeInHierarchy && awoken) Objects.message(this, value ? "OnEnable" : "OnDisable");
-      }
-    }
-
-    public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
-
-    internal void runUpdate() {
-      if (isDestroyed || !isActiveAndEnabled) return;
-      if (!started) {
-        started = true;
-        Objects.message(this, "Start");
-        if (isDestroyed || !isActiveAndEnabled) return;
-      }
-      Objects.message(this, "Update");
-    }
-  }
-
-  public class MonoBehaviour : Behaviour {
-    public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.start(this, routine);
-    public void StopCoroutine(Coroutine routine) { if (routine != null) Coroutines.stop(routine); }
-    public void StopAllCoroutines() => Coroutines.stopAll(this);
+  public class MonoBehaviour : Component {
+    public Coroutine StartCoroutine(IEnumerator routine) => Coroutines.start(routine);
+    public void StopCoroutine(Coroutine routine) => Coroutines.stop(routine);
   }
 
   public static class Resources {
-    static readonly Dictionary<string, Object> assets = new Dictionary<string, Object>();
+    static readonly Dictionary<string, Component> assets = new Dictionary<string, Component>();
 
-    /// A registered asset as it is; missing art is a blank placeholder (a component on a new
-    /// object named `path`, or a bare GameObject), made once per path.
-    public static T Load<T>(string path) where T : Object {
-      if (!assets.TryGetValue(path, out var asset)) {
-        if (typeof(Component).IsAssignableFrom(typeof(T))) asset = new GameObject(path).AddComponent(typeof(T));
-        else if (typeof(T) == typeof(GameObject) || typeof(T) == typeof(Object)) asset = new GameObject(path);
-        else return null;
-        assets[path] = asset;
-      }
-      if (asset is T t) return t;
-      if (asset is GameObject go && typeof(Component).IsAssignableFrom(typeof(T))) return go.GetComponent<T>();
-      if (asset is Component c && typeof(T) == typeof(GameObject)) return (T) (Object) c.gameObject;
-      return null;
+    /// Missing art is a blank placeholder: the component on a new object named `path`, made
+    /// once per path.
+    public static T Load<T>(string path) where T : Component {
+      if (!assets.TryGetValue(path, out var asset))
+        assets[path] = asset = new GameObject(path).AddComponent<T>();
+      return (T) asset;
     }
-
-    /// Stand-in only: the host provides an asset at `path`.
-    public static void register(string path, Object asset) => assets[path] = asset;
 
     internal static void reset() => assets.Clear();
   }
@@ -235,84 +128,41 @@ namespace UnityEngine {
   /// The live scene and the object life cycle.
   static class Objects {
     internal static readonly List<GameObject> gameObjects = new List<GameObject>();
-    internal static readonly List<Behaviour> behaviours = new List<Behaviour>();
+    internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 
     const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    /// A method by name through the type hierarchy; argCount -1 takes zero or one parameter.
-    internal static MethodInfo findMethod(Type type, string name, int argCount) {
+    /// A method by name through the type hierarchy.
+    internal static MethodInfo findMethod(Type type, string name) {
       for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
-        var method = t.GetMethods(ANY | BindingFlags.DeclaredOnly).FirstOrDefault(m =>
-          m.Name == name && (argCount == -1 ? m.GetParameters().Length <= 1 : m.GetParameters().Length == argCount)
-        );
+        var method = t.GetMethods(ANY | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name);
         if (method != null) return method;
-        if (argCount == 1) {
-          method = t.GetMethods(ANY | BindingFlags.DeclaredOnly)
-            .FirstOrDefault(m => m.Name == name && m.GetParameters().Length == 0);
-          if (method != null) return method;
-        }
       }
       return null;
     }
 
     internal static void message(Component component, string name) {
-      if (!(component is MonoBehaviour)) return;
-      var method = findMethod(component.GetType(), name, 0);
+      var method = findMethod(component.GetType(), name);
       if (method == null) return;
-      try { method.Invoke(component, new object[0]); }
+      try { method.Invoke(component, null); }
       catch (TargetInvocationException e) { throw e.InnerException; }
     }
 
-    /// First activation runs Awake; each activation of an enabled behaviour runs OnEnable.
-    internal static void activate(Component c) {
-      if (!c.awoken) {
-        c.awoken = true;
-        message(c, "Awake");
-      }
-      if (!c.isDestroyed && c is Behaviour b && b.enabled) message(c, "OnEnable");
+    /// Awake runs once, when the component is first active.
+    internal static void awaken(Component c) {
+      if (c.awoken) return;
+      c.awoken = true;
+      message(c, "Awake");
     }
 
-    internal static void activeChanged(GameObject go, bool active) {
-      foreach (var c in go.components.ToArray()) {
-        if (c.isDestroyed) continue;
-        if (active) activate(c);
-        else {
-          if (c is Behaviour b && b.enabled && c.awoken) message(c, "OnDisable");
-          if (c is MonoBehaviour mb) Coroutines.stopAll(mb);
-        }
-      }
+    internal static void awaken(GameObject go) {
+      foreach (var c in go.components.ToArray()) awaken(c);
       foreach (var child in go.transform.children.ToArray())
-        if (child.gameObject.activeSelf) activeChanged(child.gameObject, active);
+        if (child.gameObject.activeSelf) awaken(child.gameObject);
     }
 
-    internal static void destroy(GameObject go) {
-      if (go.isDestroyed) return;
-      foreach (var child in go.transform.children.ToArray()) destroy(child.gameObject);
-      var wasActive = go.activeInHierarchy;
-      foreach (var c in go.components.ToArray()) destroyComponent(c, wasActive);
-      go.transform.parent?.children.Remove(go.transform);
-      go.isDestroyed = true;
-      gameObjects.Remove(go);
-    }
-
-    internal static void destroy(Component c) {
-      if (c.isDestroyed) return;
-      destroyComponent(c, c.gameObject.activeInHierarchy);
-      c.gameObject.components.Remove(c);
-    }
-
-    static void destroyComponent(Component c, bool active) {
-      if (c is Behaviour b) {
-        if (active && b.enabled && c.awoken) message(c, "OnDisable");
-        if (c.awoken) message(c, "OnDestroy");
-        if (c is MonoBehaviour mb) Coroutines.stopAll(mb);
-        behaviours.Remove(b);
-      }
-      c.isDestroyed = true;
-    }
-
-    /// Copies `original` and its children; returns the copy and the map original -> copy.
-    internal static (GameObject, Dictionary<Object, Object>) instantiate(GameObject original) {
+    /// Copies `original` and its children; returns the map original -> copy.
+    internal static Dictionary<Object, Object> instantiate(GameObject original) {
       var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
       var root = copy(original, null, map, original.name + "(Clone)");
       // Fields pointing into the original hierarchy now point into the copy.
@@ -321,26 +171,25 @@ namespace UnityEngine {
           foreach (var field in t.GetFields(ANY | BindingFlags.DeclaredOnly))
             if (field.GetValue(clone) is Object o && map.TryGetValue(o, out var copyOfO))
               field.SetValue(clone, copyOfO);
-      if (root.activeInHierarchy) activeChanged(root, true);
-      return (root, map);
+      if (root.activeInHierarchy) awaken(root);
+      return map;
     }
 
     static GameObject copy(GameObject original, Transform parent, Dictionary<Object, Object> map, string name) {
       var go = new GameObject(name);
       map[original] = go;
       map[original.transform] = go.transform;
-      go.activeSelfSilently(original.activeSelf);
+      go.activeSelf = original.activeSelf;
+      // Silently, as Awake waits until the copy is complete.
       if (parent != null) {
-        go.transform.parentSilently(parent);
+        go.transform.parent = parent;
+        parent.children.Add(go.transform);
       }
       foreach (var c in original.components.Where(c => !(c is Transform))) {
         var clone = (Component) c.shallowClone();
         clone.gameObject = go;
         clone.awoken = false;
-        if (clone is Behaviour b) {
-          b.started = false;
-          behaviours.Add(b);
-        }
+        if (clone is MonoBehaviour b) behaviours.Add(b);
         go.components.Add(clone);
         map[c] = clone;
       }

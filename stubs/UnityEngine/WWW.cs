@@ -3,7 +3,6 @@
 // stand-in-only `completion` task lets the host await the answer.
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -11,20 +10,15 @@ using System.Threading.Tasks;
 
 namespace UnityEngine {
   public class WWWForm {
-    readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+    readonly List<string> fields = new List<string>();
 
     public void AddField(string fieldName, string value) =>
-      fields.Add(new KeyValuePair<string, string>(fieldName, value));
+      fields.Add(WebUtility.UrlEncode(fieldName) + "=" + WebUtility.UrlEncode(value));
 
-    public Dictionary<string, string> headers =>
-      new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } };
-
-    public byte[] data => Encoding.UTF8.GetBytes(string.Join("&",
-      fields.Select(kv => WebUtility.UrlEncode(kv.Key) + "=" + WebUtility.UrlEncode(kv.Value))
-    ));
+    public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", fields));
   }
 
-  public class WWW : CustomYieldInstruction {
+  public class WWW {
     static readonly HttpClient client = new HttpClient();
 
     public string url { get; }
@@ -35,12 +29,10 @@ namespace UnityEngine {
     /// Stand-in only: completes when the answer (or the failure) is in.
     public Task completion { get; }
 
-    public override bool keepWaiting => !isDone;
-
     public WWW(string url, WWWForm form) {
       this.url = url;
       var content = new ByteArrayContent(form.data);
-      content.Headers.Add("Content-Type", form.headers["Content-Type"]);
+      content.Headers.Add("Content-Type", "application/x-www-form-urlencoded");
       completion = post(content);
     }
 

@@ -148,8 +148,8 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
 
   /// <summary>Registers entries of one group.</summary>
   public sealed class DConsoleRegistrar {
-    public readonly DConsole console;
-    public readonly string group;
+    readonly DConsole console;
+    readonly string group;
 
     public DConsoleRegistrar(DConsole console, string group) {
       this.console = console;
@@ -178,9 +178,6 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
         setter(!getter());
         return show(getter());
       });
-
-    public void registerToggle(string name, PrefVal<bool> prefVal) =>
-      registerToggle(name, () => prefVal.value, v => prefVal.value = v);
 
     public void registerToggle(string name, Ref<bool> reference) =>
       registerToggle(name, () => reference.value, v => reference.value = v);

@@ -14,8 +14,8 @@ namespace com.beltelor.LORVARELLib.Components.errors_in_your_face {
       /// <summary>While false, logged errors are neither kept nor shown.</summary>
       public bool enabled { get; set; }
 
-      /// <summary>The last maxErrors errors logged while enabled, oldest first.</summary>
-      public ImmutableList<string> errors { get; private set; } = ImmutableList<string>.Empty;
+      // The last maxErrors errors logged while enabled, oldest first.
+      ImmutableList<string> errors = ImmutableList<string>.Empty;
 
       public Init(int maxErrors) {
         this.maxErrors = maxErrors;

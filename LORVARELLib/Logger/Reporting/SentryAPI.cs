@@ -9,15 +9,8 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
   public static class SentryAPI {
     public sealed class DSN {
       public readonly Uri reportingUrl;
-      public readonly string projectId, publicKey;
-      public readonly Option<string> secretKey;
 
-      public DSN(Uri reportingUrl, string projectId, string publicKey, Option<string> secretKey) {
-        this.reportingUrl = reportingUrl;
-        this.projectId = projectId;
-        this.publicKey = publicKey;
-        this.secretKey = secretKey;
-      }
+      public DSN(Uri reportingUrl) { this.reportingUrl = reportingUrl; }
 
       /// <summary>
       /// "scheme://public[:secret]@host[:port][/path]/project" → the store endpoint
@@ -33,14 +26,12 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
         var projectId = path.Substring(slash + 1);
         if (projectId.Length == 0)
           return Either<string, DSN>.Left($"DSN '{dsn}' has no project id");
-        var keys = uri.UserInfo.Split(new[] { ':' }, 2);
-        var url = new Uri($"{uri.Scheme}://{uri.Host}:{uri.Port}{path.Substring(0, slash)}/api/{projectId}/store/");
         return Either<string, DSN>.Right(new DSN(
-          url, projectId, keys[0], keys.Length > 1 ? F.some(keys[1]) : Option<string>.None
+          new Uri($"{uri.Scheme}://{uri.Host}:{uri.Port}{path.Substring(0, slash)}/api/{projectId}/store/")
         ));
       }
 
-      public override string ToString() => $"{nameof(DSN)}[{reportingUrl}, project {projectId}]";
+      public override string ToString() => $"{nameof(DSN)}[{reportingUrl}]";
     }
 
     /// <summary>Sentry cuts tag values at 200 characters, so longer ones are cut here.</summary>
@@ -59,13 +50,11 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
       public struct Id {
         public readonly string value;
         public Id(string value) { this.value = value; }
-        public override string ToString() => value;
       }
 
       public struct IpAddress {
         public readonly string value;
         public IpAddress(string value) { this.value = value; }
-        public override string ToString() => value;
       }
 
       public readonly Option<Id> id;

@@ -18,13 +18,9 @@ namespace com.beltelor.LORVARELGame.sweet_pricing.Android {
   public class AndroidSweetPricing : ISweetPricing {
     readonly ILog log;
     readonly AndroidJavaObject java;
-    public AppKey key { get; }
-    public IDictionary<string, string> traits { get; }
 
     public AndroidSweetPricing(ILog log, AppKey key, IDictionary<string, string> traits) {
       this.log = log;
-      this.key = key;
-      this.traits = traits;
       java = new AndroidJavaObject(
         "com.sweetpricing.SweetPricing", AndroidActivity.current.java, key.key,
         GCFreeHashMap.a(traits).map.java

@@ -33,8 +33,8 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.java.lang {
 
   /// <summary>One frame of a Java stack trace, shown the way Java prints it.</summary>
   public struct StackTraceElement {
-    public readonly string declaringClass, methodName, fileName;
-    public readonly int lineNumber;
+    readonly string declaringClass, methodName, fileName;
+    readonly int lineNumber;
 
     public StackTraceElement(string declaringClass, string methodName, string fileName, int lineNumber) {
       this.declaringClass = declaringClass;
