@@ -16,110 +16,111 @@ using com.beltelor.LORVARELLib.Logger.Reporting;
 using UnityEngine;
 using Xunit;
 
-namespace com.beltelor.LORVARELGame.Tests;
+namespace com.beltelor.LORVARELGame.Tests {
 
-public class GameStartTests : EngineTest {
-  public class J {
-    public int rocq;
-    J currentActivity => this;
-    void initialize(object a) => rocq++;
-    string getReferrer(object a) => "utm_source=s";
-    J getSystemService(string s) => this;
-    string getSimCountryIso() => "us";
-    string getNetworkCountryIso() => "gb";
-    int getPhoneType() => 1;
-    void countryCodeFromLastKnownLocation(AndroidJavaProxy l) => l.Invoke("onCountryCode", new[] { "fr" });
+  public class GameStartTests : EngineTest {
+    public class J {
+      public int rocq;
+      J currentActivity => this;
+      void initialize(object a) => rocq++;
+      string getReferrer(object a) => "utm_source=s";
+      J getSystemService(string s) => this;
+      string getSimCountryIso() => "us";
+      string getNetworkCountryIso() => "gb";
+      int getPhoneType() => 1;
+      void countryCodeFromLastKnownLocation(AndroidJavaProxy l) => l.Invoke("onCountryCode", new[] { "fr" });
 
-    public static J android() {
-      _ = LORVARELGame.appVersion;
-      var j = new J();
-      foreach (var c in new[] {
-        "com.unity3d.player.UnityPlayer", "io.rocq.sdk.RocqAnalytics",
-        "com.beltelor.tlplib.referrer.InstallReferrerReceiver", "com.beltelor.tlplib.LORVARELBridge"
-      }) AndroidJavaHost.registerClass(c, j);
-      Application.platform = RuntimePlatform.Android;
-      return j;
+      public static J android() {
+        _ = LORVARELGame.appVersion;
+        var j = new J();
+        foreach (var c in new[] {
+          "com.unity3d.player.UnityPlayer", "io.rocq.sdk.RocqAnalytics",
+          "com.beltelor.tlplib.referrer.InstallReferrerReceiver", "com.beltelor.tlplib.LORVARELBridge"
+        }) AndroidJavaHost.registerClass(c, j);
+        Application.platform = RuntimePlatform.Android;
+        return j;
+      }
     }
-  }
 
-  DConsole dc = DConsole.instance;
-  AnalyticsBackendStandIn crunchy = new("Crunchy");
-  LORVARELAnalytics analytics =>
-    new LORVARELAnalytics(new LORVARELAnalyticsSettings(ImmutableHashSet<string>.Empty), crunchy, crunchy);
+    DConsole dc = DConsole.instance;
+    AnalyticsBackendStandIn crunchy = new("Crunchy");
+    LORVARELAnalytics analytics =>
+      new LORVARELAnalytics(new LORVARELAnalyticsSettings(ImmutableHashSet<string>.Empty), crunchy, crunchy);
 
-  void start(params LORVARELGame.ErrorReportingData[] es) {
-    LORVARELSettings.errorReportingData = es.ToImmutableArray();
-    typeof(LORVARELGame).GetField("gameStartCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-    LORVARELGame.gameStart(analytics);
-  }
+    void start(params LORVARELGame.ErrorReportingData[] es) {
+      LORVARELSettings.errorReportingData = es.ToImmutableArray();
+      typeof(LORVARELGame).GetField("gameStartCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+      LORVARELGame.gameStart(analytics);
+    }
 
-  IEnumerable<string> referrers => crunchy.sent.OfType<AE_Referrer>().Select(e => $"{e}");
+    IEnumerable<string> referrers => crunchy.sent.OfType<AE_Referrer>().Select(e => $"{e}");
 
-  [Fact]
-  public void startsOnceAndReportsReferrerOnce() {
-    LORVARELAnalyticsReportReferrer.referrerReported.value = false;
-    ReadLogLevel.level.value = F.some(Log.Level.WARN);
-    start();
-    Assert.Equal(Log.Level.WARN, Log.defaultLogger.level);
-    Assert.Empty(referrers);
-    var j = J.android();
-    start();
-    LORVARELGame.gameStart(analytics);
-    Assert.Equal(1, j.rocq);
-    Assert.Equal(new[] { "Referrer(source=s, first=true)" }, referrers);
-    Assert.Equal(1, PlayerPrefs.GetInt("LORVARELAnalyticsReportReferrer_referrerReported"));
-    start();
-    Assert.Equal(2, j.rocq);
-    Assert.Single(referrers);
-    ReadLogLevel.level.value = default;
-    Log.defaultLogger.GetType().GetField("_level", BindingFlags.NonPublic | BindingFlags.Instance)
-      .SetValue(Log.defaultLogger, null);
-  }
+    [Fact]
+    public void startsOnceAndReportsReferrerOnce() {
+      LORVARELAnalyticsReportReferrer.referrerReported.value = false;
+      ReadLogLevel.level.value = F.some(Log.Level.WARN);
+      start();
+      Assert.Equal(Log.Level.WARN, Log.defaultLogger.level);
+      Assert.Empty(referrers);
+      var j = J.android();
+      start();
+      LORVARELGame.gameStart(analytics);
+      Assert.Equal(1, j.rocq);
+      Assert.Equal(new[] { "Referrer(source=s, first=true)" }, referrers);
+      Assert.Equal(1, PlayerPrefs.GetInt("LORVARELAnalyticsReportReferrer_referrerReported"));
+      start();
+      Assert.Equal(2, j.rocq);
+      Assert.Single(referrers);
+      ReadLogLevel.level.value = default;
+      Log.defaultLogger.GetType().GetField("_level", BindingFlags.NonPublic | BindingFlags.Instance)
+        .SetValue(Log.defaultLogger, null);
+    }
 
-  [Fact]
-  public async Task pingsAggregatorForEntriesThatAsk() {
-    var tcp = new TcpListener(IPAddress.Loopback, 0);
-    tcp.Start();
-    var port = ((IPEndPoint) tcp.LocalEndpoint).Port;
-    tcp.Stop();
-    using var http = new HttpListener();
-    http.Prefixes.Add($"http://127.0.0.1:{port}/");
-    http.Start();
-    Application.bundleIdentifier = "a";
-    LORVARELGame.ErrorReportingData er(SentryAPI.DSN d, bool ping) => new(default, d, false, null, null, ping);
-    // No DSN: a ping would throw.
-    start(er(null, false), er(SentryAPI.DSN.fromStr($"http://k@127.0.0.1:{port}/p/7").rightValue.get, true));
-    var c = await http.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
-    Assert.Equal("/ping", c.Request.RawUrl);
-    Assert.Equal("app=a&platform=LinuxPlayer&version=1.0.0", new StreamReader(c.Request.InputStream).ReadToEnd());
-    c.Response.Close();
-    start();
-  }
+    [Fact]
+    public async Task pingsAggregatorForEntriesThatAsk() {
+      var tcp = new TcpListener(IPAddress.Loopback, 0);
+      tcp.Start();
+      var port = ((IPEndPoint) tcp.LocalEndpoint).Port;
+      tcp.Stop();
+      using var http = new HttpListener();
+      http.Prefixes.Add($"http://127.0.0.1:{port}/");
+      http.Start();
+      Application.bundleIdentifier = "a";
+      LORVARELGame.ErrorReportingData er(SentryAPI.DSN d, bool ping) => new(default, d, false, null, null, ping);
+      // No DSN: a ping would throw.
+      start(er(null, false), er(SentryAPI.DSN.fromStr($"http://k@127.0.0.1:{port}/p/7").rightValue.get, true));
+      var c = await http.GetContextAsync().WaitAsync(TimeSpan.FromSeconds(10));
+      Assert.Equal("/ping", c.Request.RawUrl);
+      Assert.Equal("app=a&platform=LinuxPlayer&version=1.0.0", new StreamReader(c.Request.InputStream).ReadToEnd());
+      c.Response.Close();
+      start();
+    }
 
-  [Theory]
-  [InlineData(true, false, false, true)]
-  [InlineData(false, true, false, true)]
-  [InlineData(false, false, true, true)]
-  [InlineData(false, false, false, false)]
-  public void errorsInYourFaceEnabled(bool editor, bool debug, bool pref, bool on) {
-    Application.isEditor = editor;
-    Debug.isDebugBuild = debug;
-    if (pref) PlayerPrefs.SetInt("ErrorsInYourFace_enabled", 1);
-    start();
-    dc.show();
-    Assert.Equal((!on).ToString(), dc.run("ErrorsInYourFace/Enabled now"));
-  }
+    [Theory]
+    [InlineData(true, false, false, true)]
+    [InlineData(false, true, false, true)]
+    [InlineData(false, false, true, true)]
+    [InlineData(false, false, false, false)]
+    public void errorsInYourFaceEnabled(bool editor, bool debug, bool pref, bool on) {
+      Application.isEditor = editor;
+      Debug.isDebugBuild = debug;
+      if (pref) PlayerPrefs.SetInt("ErrorsInYourFace_enabled", 1);
+      start();
+      dc.show();
+      Assert.Equal((!on).ToString(), dc.run("ErrorsInYourFace/Enabled now"));
+    }
 
-  [Fact]
-  public void errorsInYourFaceEntries() {
-    start();
-    var logs = new List<string>();
-    Application.logMessageReceived += (m, _, t) => logs.Add($"{t} {m}");
-    dc.show();
-    Assert.Equal("True", dc.run("ErrorsInYourFace/Enabled PrefVal"));
-    Assert.Equal(1, PlayerPrefs.GetInt("ErrorsInYourFace_enabled"));
-    foreach (var t in Enum.GetValues<LogType>()) Assert.Equal("", dc.run($"ErrorsInYourFace/Test {t}"));
-    Assert.Equal(Enum.GetValues<LogType>().Select(t => $"{t} {(t == LogType.Exception ? "Exception: " : "")}{t} test."),
-      logs.Where(l => l.EndsWith(" test.")));
+    [Fact]
+    public void errorsInYourFaceEntries() {
+      start();
+      var logs = new List<string>();
+      Application.logMessageReceived += (m, _, t) => logs.Add($"{t} {m}");
+      dc.show();
+      Assert.Equal("True", dc.run("ErrorsInYourFace/Enabled PrefVal"));
+      Assert.Equal(1, PlayerPrefs.GetInt("ErrorsInYourFace_enabled"));
+      foreach (var t in Enum.GetValues<LogType>()) Assert.Equal("", dc.run($"ErrorsInYourFace/Test {t}"));
+      Assert.Equal(Enum.GetValues<LogType>().Select(t => $"{t} {(t == LogType.Exception ? "Exception: " : "")}{t} test."),
+        logs.Where(l => l.EndsWith(" test.")));
+    }
   }
 }
