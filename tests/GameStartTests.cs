@@ -17,7 +17,6 @@ using UnityEngine;
 using Xunit;
 
 namespace com.beltelor.LORVARELGame.Tests {
-
   public class GameStartTests : EngineTest {
     public class J {
       public int rocq;

@@ -16,7 +16,6 @@ using Xunit;
 using static UnityEngine.ScreenOrientation;
 
 namespace com.beltelor.LORVARELGame.Tests {
-
   public class LORVARELGameTests : EngineTest {
     AnalyticsBackendStandIn crunchy = new("Crunchy");
     LORVARELAnalyticsSettings settings = new(ImmutableHashSet.Create("x"));

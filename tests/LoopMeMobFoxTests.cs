@@ -14,7 +14,6 @@ using Xunit;
 using Type = com.beltelor.LORVARELGame.Configuration.BannerCfg.Type;
 
 namespace com.beltelor.LORVARELGame.Tests {
-
   /// Plays a Java ad object: logs its construction and calls, keeps its listener.
   public sealed class JAd {
     readonly List<string> log;

@@ -6,7 +6,6 @@ using Xunit;
 using Type = com.beltelor.LORVARELGame.Configuration.BannerCfg.Type;
 
 namespace com.beltelor.LORVARELGame.Tests {
-
   public class RevMobTests : AdNetTest {
     static readonly Rect top = new Rect(1, 2, 300, 50), bottom = new Rect(3, 4, 320, 60);
 
