@@ -14,6 +14,15 @@ namespace com.beltelor.LORVARELLib.Data {
     public static ISerializedRW<A> lambda<A>(Fn<A, string> serialize, Fn<string, Option<A>> deserialize) =>
       new Lambda<A>(serialize, deserialize);
 
+    /// <summary>
+    /// An enum value stored by name, so adding or reordering values never changes what a stored
+    /// value means; a name the enum doesn't have reads as None.
+    /// </summary>
+    public static ISerializedRW<A> enumByName<A>() where A : struct, Enum => lambda<A>(
+      a => a.ToString(),
+      s => Enum.TryParse(s, out A a) && Enum.IsDefined(a) ? a.some() : Option<A>.None
+    );
+
     sealed class Lambda<A> : ISerializedRW<A> {
       readonly Fn<A, string> _serialize;
       readonly Fn<string, Option<A>> _deserialize;

@@ -1,7 +1,5 @@
-using System;
 using com.beltelor.LORVARELLib.Data;
 using com.beltelor.LORVARELLib.Data.typeclasses;
-using com.beltelor.LORVARELLib.Functional;
 
 namespace com.beltelor.LORVARELGame.AdNetworks {
   /// <summary>
@@ -50,13 +48,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
   public static class AdNetwork_ {
     public static readonly Str<AdNetwork> str = new Str.LambdaStr<AdNetwork>(a => a.ToString());
 
-    /// <summary>
-    /// Stored by name, so adding or reordering values never changes what a saved value means.
-    /// </summary>
-    public static readonly ISerializedRW<AdNetwork> serializedRW = SerializedRW.lambda<AdNetwork>(
-      a => a.ToString(),
-      s => Enum.TryParse(s, out AdNetwork a) && Enum.IsDefined(a) ? a.some() : F.none<AdNetwork>()
-    );
+    public static readonly ISerializedRW<AdNetwork> serializedRW = SerializedRW.enumByName<AdNetwork>();
   }
 
   public enum AdType { Banner, Interstitial, Rewarded, Offerwall }
