@@ -48,17 +48,9 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             cfg.appWallId, cfg.parentalGate, LORVARELGame.adNetworkTestMode.value
           );
           var listeners = createSingleSubscriberAdEventListeners(appWall);
-          appWall.events.subscribe(evt => {
-            switch (evt) {
-              case SuperAwesome.SAEvent.adLoaded:
-              case SuperAwesome.SAEvent.adAlreadyLoaded:
-                report(NETWORK, AdFetchReportState.Done);
-                break;
-              case SuperAwesome.SAEvent.adFailedToLoad:
-                report(NETWORK, AdFetchReportState.Fail);
-                break;
-            }
-          });
+          loadResults(appWall.events).subscribe(result => report(
+            NETWORK, result == CacheResult.Ad ? AdFetchReportState.Done : AdFetchReportState.Fail
+          ));
           return new LorvarelOfferwall(
             NETWORK,
             load: () => {
