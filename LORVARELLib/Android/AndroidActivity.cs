@@ -1,6 +1,7 @@
 using System;
 using com.beltelor.LORVARELLib.Android.Bindings;
 using com.beltelor.LORVARELLib.Concurrent;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
@@ -36,11 +37,8 @@ namespace com.beltelor.LORVARELLib.Android {
     /// store installed the app; None if none was stored.
     /// </summary>
     public static Option<string> installReferrer {
-      get {
-        var s = new AndroidJavaClass("com.beltelor.tlplib.referrer.InstallReferrerReceiver")
-          .CallStatic<string>("getReferrer", current.java);
-        return string.IsNullOrEmpty(s) ? Option<string>.None : F.some(s);
-      }
+      get => new AndroidJavaClass("com.beltelor.tlplib.referrer.InstallReferrerReceiver")
+        .CallStatic<string>("getReferrer", current.java).nonEmptyOpt();
     }
 
     // On a device the action would be queued to the Java UI thread. Here there is only the one
@@ -57,10 +55,7 @@ namespace com.beltelor.LORVARELLib.Android {
     public TelephonyManager(AndroidJavaObject java) : base(java) { }
 
     // Java answers "" when it does not know.
-    Option<string> str(string method) {
-      var s = java.Call<string>(method);
-      return string.IsNullOrEmpty(s) ? Option<string>.None : F.some(s);
-    }
+    Option<string> str(string method) => java.Call<string>(method).nonEmptyOpt();
 
     public Option<string> simCountryIso => str("getSimCountryIso");
     public Option<string> networkCountryIso => str("getNetworkCountryIso");
@@ -68,9 +63,14 @@ namespace com.beltelor.LORVARELLib.Android {
 
     /// <summary>
     /// The country of the phone: the SIM's, else the network's. On CDMA networks the network
-    /// country is unreliable, so there only the SIM's counts.
+    /// country is unreliable, so there only the SIM's counts. The network is asked only when the
+    /// SIM gives none, each Java call being a trip over the bridge.
     /// </summary>
-    public Option<string> phoneCountryIso =>
-      simCountryIso | (phoneType == PhoneType.CDMA ? Option<string>.None : networkCountryIso);
+    public Option<string> phoneCountryIso {
+      get {
+        var sim = simCountryIso;
+        return sim.isSome || phoneType == PhoneType.CDMA ? sim : networkCountryIso;
+      }
+    }
   }
 }

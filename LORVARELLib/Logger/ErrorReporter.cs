@@ -33,6 +33,10 @@ namespace com.beltelor.LORVARELLib.Logger {
 
     public delegate void OnError(ErrorData data);
 
+    /// <summary>The log types that are errors: Error, Assert and Exception.</summary>
+    public static bool isError(LogType type) =>
+      type == LogType.Error || type == LogType.Assert || type == LogType.Exception;
+
     /// <summary>
     /// Hands every error the engine logs (Error, Assert, Exception) to onError. With
     /// onlySendUniqueErrors, an error whose type, message and backtrace were already handed over
@@ -41,7 +45,7 @@ namespace com.beltelor.LORVARELLib.Logger {
     public static void registerToUnity(OnError onError, bool onlySendUniqueErrors) {
       var seen = new HashSet<string>();
       Application.logMessageReceived += (message, backtrace, type) => {
-        if (type != LogType.Error && type != LogType.Assert && type != LogType.Exception) return;
+        if (!isError(type)) return;
         if (onlySendUniqueErrors && !seen.Add($"{type}\n{message}\n{backtrace}")) return;
         onError(new ErrorData(type, message, BacktraceElem.parseUnityBacktrace(backtrace)));
       };

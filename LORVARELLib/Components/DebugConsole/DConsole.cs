@@ -156,7 +156,7 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
       this.group = group;
     }
 
-    static string show<A>(A a) => a == null ? "null" : a is string s ? s : a.asDebugString();
+    static string show<A>(A a) => a is string s ? s : a.asDebugString();
 
     public void register<A>(string name, Fn<A> run) => console.add(group, name, () => show(run()));
 

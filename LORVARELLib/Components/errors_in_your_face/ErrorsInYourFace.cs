@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Immutable;
+using com.beltelor.LORVARELLib.Logger;
 using UnityEngine;
 
 namespace com.beltelor.LORVARELLib.Components.errors_in_your_face {
@@ -23,7 +24,7 @@ namespace com.beltelor.LORVARELLib.Components.errors_in_your_face {
       }
 
       void onLogMessage(string message, string backtrace, LogType type) {
-        if (!enabled || type == LogType.Log || type == LogType.Warning) return;
+        if (!enabled || !ErrorReporter.isError(type)) return;
         errors = errors.Add($"{type}: {message}");
         if (errors.Count > maxErrors) errors = errors.RemoveRange(0, errors.Count - maxErrors);
         // The view: with no screen here, the panel's new line goes to the console.

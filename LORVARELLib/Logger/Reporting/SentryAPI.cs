@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
+using com.beltelor.LORVARELLib.Extensions;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 
@@ -40,7 +40,7 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
       public readonly string s;
 
       public Tag(string s) {
-        this.s = s != null && s.Length > MAX_LENGTH ? s.Substring(0, MAX_LENGTH) : s;
+        this.s = s?.trimTo(MAX_LENGTH);
       }
 
       public override string ToString() => s;
@@ -133,15 +133,10 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
       /// The first frame outside the logging itself (the engine's Debug and this library's
       /// Logger), which is where the error was raised.
       /// </summary>
-      public Option<string> culprit {
-        get {
-          var elem = original.backtrace.FirstOrDefault(e =>
-            !e.method.StartsWith("UnityEngine.Debug") &&
-            !e.method.StartsWith("com.beltelor.LORVARELLib.Logger.")
-          );
-          return F.opt(elem.method);
-        }
-      }
+      public Option<string> culprit => original.backtrace.find(e =>
+        !e.method.StartsWith("UnityEngine.Debug") &&
+        !e.method.StartsWith("com.beltelor.LORVARELLib.Logger.")
+      ).map(e => e.method);
     }
   }
 }

@@ -15,11 +15,11 @@ namespace com.beltelor.LORVARELLib.Logger.Reporting {
     static IEnumerator track(WWW www, string prefix, WWWForm form) {
       while (!www.isDone) yield return null;
       // The form's body is in the message, so the log says what was (or was not) sent.
-      var sent = Encoding.UTF8.GetString(form.data);
+      string sent() => Encoding.UTF8.GetString(form.data);
       if (www.error != null) {
-        if (Log.isWarn) Log.warn($"{prefix} send of '{sent}' to {www.url} failed with: {www.error}");
+        if (Log.isWarn) Log.warn($"{prefix} send of '{sent()}' to {www.url} failed with: {www.error}");
       }
-      else if (Log.isDebug) Log.rdebug($"{prefix} send of '{sent}' to {www.url} succeeded: {www.text}");
+      else if (Log.isDebug) Log.rdebug($"{prefix} send of '{sent()}' to {www.url} succeeded: {www.text}");
     }
   }
 }

@@ -4,12 +4,12 @@ using com.beltelor.LORVARELLib.Android.Bindings.java.util;
 
 namespace com.beltelor.LORVARELLib.Android.Bindings.com.beltelor.tlplib.util {
   public static class GCFreeHashMap {
-    public static GCFreeHashMap<K, V> a<K, V>(IDictionary<K, V> dict) => new GCFreeHashMap<K, V>(dict);
+    public static GCFreeHashMap<K, V> a<K, V>(IDictionary<K, V> dict) => a(dict, v => v);
 
     public static GCFreeHashMap<K, V2> a<K, V, V2>(IDictionary<K, V> dict, Fn<V, V2> mapper) {
-      var mapped = new Dictionary<K, V2>();
-      foreach (var kv in dict) mapped.Add(kv.Key, mapper(kv.Value));
-      return new GCFreeHashMap<K, V2>(mapped);
+      var r = new GCFreeHashMap<K, V2>();
+      foreach (var kv in dict) r.map.put(kv.Key, mapper(kv.Value));
+      return r;
     }
   }
 
@@ -20,8 +20,6 @@ namespace com.beltelor.LORVARELLib.Android.Bindings.com.beltelor.tlplib.util {
   public sealed class GCFreeHashMap<K, V> {
     public readonly HashMap map = new HashMap();
 
-    public GCFreeHashMap(IDictionary<K, V> dict) {
-      foreach (var kv in dict) map.put(kv.Key, kv.Value);
-    }
+    internal GCFreeHashMap() { }
   }
 }
