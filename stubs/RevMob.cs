@@ -76,14 +76,14 @@ public abstract class RevMobAd {
   public bool isLoaded { get; private set; }
   public bool isShown { get; protected set; }
   public bool isReleased { get; private set; }
-  protected bool showWhenLoaded;
+  bool showWhenLoaded;
+  string showMessage, showArg;
 
   protected RevMobAd(RevMob session) { this.session = session; }
 
   protected abstract string receivedMessage { get; }
   protected abstract string failedMessage { get; }
   protected abstract string adType { get; }
-  protected abstract void display();
 
   protected void send(string method, string arg) {
     if (!isReleased) session.send(method, arg);
@@ -101,6 +101,20 @@ public abstract class RevMobAd {
     if (isReleased) return;
     showWhenLoaded = false;
     send(failedMessage, adType);
+  }
+
+  /// An ad shown before it has loaded appears when it loads.
+  protected void show(string message, string arg) {
+    if (isReleased) return;
+    showMessage = message;
+    showArg = arg;
+    if (isLoaded) display(); else showWhenLoaded = true;
+  }
+
+  void display() {
+    showWhenLoaded = false;
+    isShown = true;
+    send(showMessage, showArg);
   }
 
   public void Hide() {
@@ -123,22 +137,11 @@ public class RevMobBanner : RevMobAd {
   protected override string failedMessage => "AdDidFail";
   protected override string adType => "Banner";
 
-  /// A banner shown before it has loaded appears when it loads.
-  public void Show() {
-    if (isReleased) return;
-    if (isLoaded) display(); else showWhenLoaded = true;
-  }
-
-  protected override void display() {
-    showWhenLoaded = false;
-    isShown = true;
-    send("AdDisplayed", adType);
-  }
+  public void Show() => show("AdDisplayed", adType);
 }
 
 public class RevMobFullscreen : RevMobAd {
   public readonly bool rewarded;
-  string showMessage, showArg;
 
   internal RevMobFullscreen(RevMob session, bool rewarded) : base(session) { this.rewarded = rewarded; }
 
@@ -155,19 +158,6 @@ public class RevMobFullscreen : RevMobAd {
     if (isReleased) return;
     isShown = false;
     send("RewardedVideoFinished", "");
-  }
-
-  void show(string message, string arg) {
-    if (isReleased) return;
-    showMessage = message;
-    showArg = arg;
-    if (isLoaded) display(); else showWhenLoaded = true;
-  }
-
-  protected override void display() {
-    showWhenLoaded = false;
-    isShown = true;
-    send(showMessage, showArg);
   }
 }
 

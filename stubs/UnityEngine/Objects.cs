@@ -132,13 +132,16 @@ namespace UnityEngine {
 
     const BindingFlags ANY = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-    /// A method by name through the type hierarchy.
+    static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
+
+    /// A method by name through the type hierarchy, looked up once per type and name (misses
+    /// too), since Update is asked for on every behaviour each frame.
     internal static MethodInfo findMethod(Type type, string name) {
-      for (var t = type; t != null && t != typeof(MonoBehaviour); t = t.BaseType) {
-        var method = t.GetMethods(ANY | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name);
-        if (method != null) return method;
-      }
-      return null;
+      if (methods.TryGetValue((type, name), out var found)) return found;
+      MethodInfo method = null;
+      for (var t = type; method == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
+        method = t.GetMethods(ANY | BindingFlags.DeclaredOnly).FirstOrDefault(m => m.Name == name);
+      return methods[(type, name)] = method;
     }
 
     internal static void message(Component component, string name) {
