@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
-using System.Reflection;
 using System.Runtime.Loader;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.Analytics;
@@ -19,28 +18,15 @@ using Xunit;
 using P = com.beltelor.LORVARELGame.AdNetworks.AdNetworkProvider;
 
 namespace com.beltelor.LORVARELGame.Tests {
-  public class AdNetworkProviderTests : EngineTest, IDisposable {
+  public class AdNetworkProviderTests : EngineTest {
     const AdNetwork N = AdNetwork.TestNetwork;
-    readonly List<(LogType t, string m)> logs = new();
     readonly AnalyticsBackendStandIn b = new("b");
     int inits;
     BannerCfg.Type? bt;
-    static readonly FieldInfo lvl = Log.defaultLogger.GetType().GetField("_level", BindingFlags.NonPublic | BindingFlags.Instance);
-    readonly object lvl0 = lvl.GetValue(Log.defaultLogger);
 
     public AdNetworkProviderTests() {
-      Application.logMessageReceived += onLog;
       Log.defaultLogger.level = Log.Level.INFO;
-      force();
       Application.platform = RuntimePlatform.Android;
-    }
-
-    void onLog(string m, string s, LogType t) => logs.Add((t, m));
-
-    public void Dispose() {
-      Application.logMessageReceived -= onLog;
-      lvl.SetValue(Log.defaultLogger, lvl0);
-      force();
     }
 
     static void force(params AdNetwork[] ns) => P.devForceInitAdNetworks.value = ns.ToImmutableHashSet();
@@ -93,7 +79,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       var i0 = inits;
       var fmts = o.fold("none", p =>
         use(p.bannerFns, "B") + use(p.interstitialFns, "I") + use(p.rewardedFns, "R") + use(p.offerwall, "O"));
-      var ls = logs.Where(l => !l.m.Contains("setup complete")).Select(l => l.t);
+      var ls = logs.Where(l => !l.message.Contains("setup complete")).Select(l => l.type);
       Assert.Equal(expected,
         $"{fmts}|{i0}{inits}|{bt}|{string.Join(",", ls)}|{string.Join(",", b.sent.Select(e => e.parameters[1].Value))}");
     }
@@ -120,7 +106,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       force(N);
       Assert.True(create(new[] { fac(true, fail: true) }, "l").isNone);
       Assert.Equal("LORVARELAds_AdNetworkInit(adNetwork=TestNetwork, success=false)", Assert.Single(b.sent).ToString());
-      Assert.Contains(logs, l => l.t == LogType.Error && l.m.Contains("Error while creating TestNetwork"));
+      Assert.Contains(logs, l => l.type == LogType.Error && l.message.Contains("Error while creating TestNetwork"));
     }
 
     [Fact]

@@ -1,3 +1,4 @@
+using System.Linq;
 using com.beltelor.LORVARELGame.beltarix;
 using com.beltelor.LORVARELGame.Utils;
 using com.beltelor.LORVARELLib.Functional;
@@ -22,12 +23,8 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     [Fact]
     public void adCloseResultReadFails() {
-      var logged = "";
-      Application.LogCallback cb = (m, s, t) => logged += t;
-      Application.logMessageReceived += cb;
       var r = new BeltarixApi.AdCloseResult(default, AndroidJavaHost.wrap(""), F.some(map("Error Msg", "e")));
-      Application.logMessageReceived -= cb;
-      Assert.Equal("reason: Finished, adNetwork: N/A, errorInBetween: None Exception", $"{r} {logged}");
+      Assert.Equal("reason: Finished, adNetwork: N/A, errorInBetween: None Exception", $"{r} {string.Concat(logs.Select(l => l.type))}");
     }
 
     [Fact]

@@ -17,13 +17,7 @@ using static com.beltelor.LORVARELGame.Tests.IAPAndSweetPricingTests;
 namespace com.beltelor.LORVARELGame.Tests {
   public class BillingTests : EngineTest {
     readonly AnalyticsBackendStandIn crunchy = new AnalyticsBackendStandIn("crunchy");
-    readonly List<string> errors = new List<string>();
-
-    public BillingTests() {
-      Application.logMessageReceived += (m, _, t) => {
-        if (t == LogType.Error || t == LogType.Exception) errors.Add(m);
-      };
-    }
+    IEnumerable<(LogType, string)> errors => logs.Where(l => l.type is LogType.Error or LogType.Exception);
 
     ITLPIAB create(Option<TLPIAB.InitData> data, Option<SweetPricingInitialized> sp, params IAP[] iaps) =>
       TLPIAB.create(

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Threading.Tasks;
 using com.beltelor.LORVARELGame.Analytics;
 using com.beltelor.LORVARELGame.Init;
@@ -18,29 +15,6 @@ using Xunit;
 
 namespace com.beltelor.LORVARELGame.Tests {
   public class GameStartTests : EngineTest {
-    public class J {
-      public int rocq;
-      J currentActivity => this;
-      void initialize(object a) => rocq++;
-      string getReferrer(object a) => "utm_source=s";
-      J getSystemService(string s) => this;
-      string getSimCountryIso() => "us";
-      string getNetworkCountryIso() => "gb";
-      int getPhoneType() => 1;
-      void countryCodeFromLastKnownLocation(AndroidJavaProxy l) => l.Invoke("onCountryCode", new[] { "fr" });
-
-      public static J android() {
-        _ = LORVARELGame.appVersion;
-        var j = new J();
-        foreach (var c in new[] {
-          "com.unity3d.player.UnityPlayer", "io.rocq.sdk.RocqAnalytics",
-          "com.beltelor.tlplib.referrer.InstallReferrerReceiver", "com.beltelor.tlplib.LORVARELBridge"
-        }) AndroidJavaHost.registerClass(c, j);
-        Application.platform = RuntimePlatform.Android;
-        return j;
-      }
-    }
-
     DConsole dc = DConsole.instance;
     AnalyticsBackendStandIn crunchy = new("Crunchy");
     LORVARELAnalytics analytics =>
@@ -48,7 +22,7 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     void start(params LORVARELGame.ErrorReportingData[] es) {
       LORVARELSettings.errorReportingData = es.ToImmutableArray();
-      typeof(LORVARELGame).GetField("gameStartCalled", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+      resetGameStart();
       LORVARELGame.gameStart(analytics);
     }
 
@@ -61,7 +35,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       start();
       Assert.Equal(Log.Level.WARN, Log.defaultLogger.level);
       Assert.Empty(referrers);
-      var j = J.android();
+      var j = new Phone().android();
       start();
       LORVARELGame.gameStart(analytics);
       Assert.Equal(1, j.rocq);
@@ -70,20 +44,11 @@ namespace com.beltelor.LORVARELGame.Tests {
       start();
       Assert.Equal(2, j.rocq);
       Assert.Single(referrers);
-      ReadLogLevel.level.value = default;
-      Log.defaultLogger.GetType().GetField("_level", BindingFlags.NonPublic | BindingFlags.Instance)
-        .SetValue(Log.defaultLogger, null);
     }
 
     [Fact]
     public async Task pingsAggregatorForEntriesThatAsk() {
-      var tcp = new TcpListener(IPAddress.Loopback, 0);
-      tcp.Start();
-      var port = ((IPEndPoint) tcp.LocalEndpoint).Port;
-      tcp.Stop();
-      using var http = new HttpListener();
-      http.Prefixes.Add($"http://127.0.0.1:{port}/");
-      http.Start();
+      using var http = localHttp(out var port);
       Application.bundleIdentifier = "a";
       LORVARELGame.ErrorReportingData er(SentryAPI.DSN d, bool ping) => new(default, d, false, null, null, ping);
       // No DSN: a ping would throw.
@@ -112,14 +77,12 @@ namespace com.beltelor.LORVARELGame.Tests {
     [Fact]
     public void errorsInYourFaceEntries() {
       start();
-      var logs = new List<string>();
-      Application.logMessageReceived += (m, _, t) => logs.Add($"{t} {m}");
       dc.show();
       Assert.Equal("True", dc.run("ErrorsInYourFace/Enabled PrefVal"));
       Assert.Equal(1, PlayerPrefs.GetInt("ErrorsInYourFace_enabled"));
       foreach (var t in Enum.GetValues<LogType>()) Assert.Equal("", dc.run($"ErrorsInYourFace/Test {t}"));
       Assert.Equal(Enum.GetValues<LogType>().Select(t => $"{t} {(t == LogType.Exception ? "Exception: " : "")}{t} test."),
-        logs.Where(l => l.EndsWith(" test.")));
+        logLines.Where(l => l.EndsWith(" test.")));
     }
   }
 }

@@ -25,24 +25,35 @@ namespace com.beltelor.LORVARELGame.Tests {
       T(typeof(Application)).GetProperty("platform").SetValue(null, Enum.ToObject(T(typeof(RuntimePlatform)), p));
   }
 
-  public class GeocodingTests : EngineTest {
-    // Plays the phone's Java side.
-    class Phone {
-      public string iso, loc;
-      object currentActivity => this;
-      object getSystemService(string s) => this;
-      string getSimCountryIso() => iso;
-      string getNetworkCountryIso() => "";
-      int getPhoneType() => 1;
-      void countryCodeFromLastKnownLocation(AndroidJavaProxy l) =>
-        l.Invoke(loc == null ? "onError" : "onCountryCode", new object[] { loc ?? "e" });
-    }
+  // Plays the phone's Java side.
+  class Phone {
+    public int rocq;
+    public string sim = "us", net = "gb", loc = "fr";
+    Phone currentActivity => this;
+    void initialize(object a) => rocq++;
+    string getReferrer(object a) => "utm_source=s";
+    Phone getSystemService(string s) => this;
+    string getSimCountryIso() => sim;
+    string getNetworkCountryIso() => net;
+    int getPhoneType() => 1;
+    void countryCodeFromLastKnownLocation(AndroidJavaProxy l) =>
+      l.Invoke(loc == null ? "onError" : "onCountryCode", new object[] { loc ?? "e" });
 
+    public Phone android() {
+      foreach (var c in new[] { "com.unity3d.player.UnityPlayer", "io.rocq.sdk.RocqAnalytics",
+        "com.beltelor.tlplib.referrer.InstallReferrerReceiver", "com.beltelor.tlplib.LORVARELBridge" })
+        AndroidJavaHost.registerClass(c, this);
+      Application.platform = RuntimePlatform.Android;
+      return this;
+    }
+  }
+
+  public class GeocodingTests : EngineTest {
     // Console entries are registered once per process: run in a Fresh one.
     [Fact]
     public void geocode() {
       var f = new Fresh(RuntimePlatform.Android);
-      f.call(typeof(AndroidJavaHost), "registerClass", "com.unity3d.player.UnityPlayer", new Phone { iso = "lt" });
+      f.call(typeof(AndroidJavaHost), "registerClass", "com.unity3d.player.UnityPlayer", new Phone { sim = "lt", net = "", loc = null });
       var device = Activator.CreateInstance(f.T(typeof(LORVARELGeocoder)), true);
       var noOp = f.S(typeof(LORVARELGeocoderNoOp), "instance");
       string geo(object g) => f.call(typeof(ITLPGeocoderExts), "geocode", g).value.ToString();
@@ -67,10 +78,8 @@ namespace com.beltelor.LORVARELGame.Tests {
     [InlineData(true, "", "de", "Some(Some(de))")]
     [InlineData(true, "", null, "Some(None)")]
     public void countryCode(bool android, string iso, string loc, string expected) {
-      var p = new Phone { iso = iso, loc = loc };
-      foreach (var c in new[] { "com.unity3d.player.UnityPlayer", "com.beltelor.tlplib.LORVARELBridge" })
-        AndroidJavaHost.registerClass(c, p);
-      Application.platform = android ? RuntimePlatform.Android : RuntimePlatform.LinuxPlayer;
+      new Phone { sim = iso, net = "", loc = loc }.android();
+      if (!android) Application.platform = RuntimePlatform.LinuxPlayer;
       var g = (ITLPGeocoder) Activator.CreateInstance(typeof(LORVARELGeocoder), true);
       Assert.Equal(expected, g.androidCountryCode.value.ToString());
     }

@@ -31,12 +31,7 @@ namespace com.beltelor.LORVARELGame.Tests {
   }
 
   public class IAPAndSweetPricingTests : EngineTest {
-    readonly List<string> logs = new List<string>();
     static readonly PricePoint t2 = new PricePoint(new SPSku("t2"), new Price(299));
-
-    public IAPAndSweetPricingTests() {
-      Application.logMessageReceived += (m, _, t) => logs.Add($"{t} {m}");
-    }
 
     internal static SweetPricingGroup group(string id) => new SweetPricingGroup(id, new SPSku("d"), new[] { t2 });
 
@@ -110,8 +105,8 @@ namespace com.beltelor.LORVARELGame.Tests {
       var props = new[] { iap("a", group("p")), iap("b", group("p")), iap("c"), iap("d", group("q")), iap("e", group("r")) }
         .toSweetPricingProperties(new Variant("v", id => new SPSku(id == "p" ? "t2" : id == "q" ? "zz" : "d")));
       Assert.Equal(new[] { new Properties(t2, "EUR"), new Properties(new Price(199), "EUR", new SPSku("d")) }, props);
-      Assert.Single(logs, l => l.StartsWith("Error") && l.Contains("'SPSku(zz)'"));
-      Assert.Single(logs, l => l.StartsWith("Error"));
+      Assert.Single(logLines, l => l.StartsWith("Error") && l.Contains("'SPSku(zz)'"));
+      Assert.Single(logLines, l => l.StartsWith("Error"));
     }
 
     [Fact]
@@ -136,7 +131,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       sp.trackPurchase(new SPSku("t2"));
       Engine.step(100f, 3);
       Assert.True(f.value.isNone);
-      Assert.Equal(new[] { "Log sp #fetch(StoreId(google))", "Log sp #trackPurchase(SPSku(t2))" }, logs);
+      Assert.Equal(new[] { "Log sp #fetch(StoreId(google))", "Log sp #trackPurchase(SPSku(t2))" }, logLines);
       Assert.True(EditorSweetPricingCreator.a(sp, new[] { iap("a") }.ToImmutableArray()).isNone);
     }
   }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.Linq;
 using System.Reflection;
@@ -20,11 +19,9 @@ namespace com.beltelor.LORVARELGame.Tests {
     AnalyticsBackendStandIn crunchy = new("Crunchy");
     LORVARELAnalyticsSettings settings = new(ImmutableHashSet.Create("x"));
     DConsole dc = DConsole.instance;
-    List<string> logs = new();
     Promise<LORVARELConfig> config;
 
     LORVARELGame game(bool p = true) {
-      Application.logMessageReceived += (m, _, t) => logs.Add($"{t} {m}");
       return new LORVARELGame(p, Future.async(out config),
         new LORVARELAnalytics(settings, crunchy, crunchy), settings, sleepTimeout: 42);
     }
@@ -78,10 +75,10 @@ namespace com.beltelor.LORVARELGame.Tests {
       runAll(er, "Generate example backtrace", "Log warn msg", "Log error msg");
       var ex = dc.run(er + "Throw Exception");
       Assert.Equal("Exception: Well, you've requested a test exception, so here you have it!", ex);
-      Assert.Contains(logs, l => l.StartsWith("Log [LORVARELGame] UBT:"));
-      Assert.Contains("Warning [LORVARELGame] DConsole test warn message.", logs);
-      Assert.Contains("Error [LORVARELGame] DConsole test error message.", logs);
-      Assert.Contains("Exception " + ex, logs);
+      Assert.Contains(logLines, l => l.StartsWith("Log [LORVARELGame] UBT:"));
+      Assert.Contains("Warning [LORVARELGame] DConsole test warn message.", logLines);
+      Assert.Contains("Error [LORVARELGame] DConsole test error message.", logLines);
+      Assert.Contains("Exception " + ex, logLines);
       Assert.DoesNotContain(dc.entryNames, n => n.Contains("Android"));
 
       foreach (var p in new[] { LORVARELGame.adNetworkLogging, LORVARELGame.adNetworkTestMode }) {
@@ -104,7 +101,7 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     [Fact]
     public void androidEntries() {
-      GameStartTests.J.android();
+      new Phone().android();
       Debug.isDebugBuild = true;
       game();
       dc.show();
@@ -114,7 +111,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       Assert.Contains("Some(fr)", r[5]);
       Assert.Contains("source: Some(s)", r[6]);
       dc.run(er + "Generate example Android backtrace");
-      Assert.Contains(logs, l => l.StartsWith("Log [LORVARELGame] ABT: "));
+      Assert.Contains(logLines, l => l.StartsWith("Log [LORVARELGame] ABT: "));
     }
 
     void press(params int[] regions) {

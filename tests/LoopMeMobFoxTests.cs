@@ -11,6 +11,7 @@ using com.beltelor.LORVARELLib.Components.DebugConsole;
 using com.beltelor.LORVARELLib.Functional;
 using UnityEngine;
 using Xunit;
+using static com.beltelor.LORVARELGame.Configuration.SuperAwesomeCfg;
 using Type = com.beltelor.LORVARELGame.Configuration.BannerCfg.Type;
 
 namespace com.beltelor.LORVARELGame.Tests {
@@ -51,14 +52,11 @@ namespace com.beltelor.LORVARELGame.Tests {
 
   public abstract class AdNetTest : EngineTest {
     protected readonly List<JAd> java = new();
-    protected readonly List<string> log = new(), unityLog = new();
+    protected readonly List<string> log = new();
     protected readonly DConsole dc = DConsole.instance;
     protected AdEventReport report => new AdEventReport(() => log.Add("shown"), () => log.Add("clicked"), () => log.Add("closed"));
 
     protected AdNetTest() {
-      // Before Android: LORVARELGame's static constructor reads the app version there.
-      LORVARELGame.adNetworkLogging.value = false;
-      AdNetworkProvider.devForceInitAdNetworks.value = ImmutableHashSet<AdNetwork>.Empty;
       Application.platform = RuntimePlatform.Android;
       AndroidJavaHost.registerClass("com.unity3d.player.UnityPlayer", new { currentActivity = new JAd("", [], null) });
       foreach (var c in new[] { "com.beltelor.loopme.LoopMeBanner", "com.beltelor.loopme.LoopMeInterstitial",
@@ -76,12 +74,16 @@ namespace com.beltelor.LORVARELGame.Tests {
           .GetParameters().Select(p => p.ParameterType == typeof(string) ? "m" : (object) j).ToArray());
     }
 
-    protected static IAdNetworkProvider create(AdNetwork n, Type banner = Type.Top, RevMobCfg revmob = null) {
+    protected static IAdNetworkProvider create(AdNetwork n, Type banner = Type.Top, RevMobCfg revmob = null, IAnalyticsBackend b = null) {
       LoopMeCfg lm(int i) => new LoopMeCfg($"b{i}", $"i{i}", $"r{i}");
-      var (one, no, be) = (ImmutableHashSet.Create(n), ImmutableHashSet<AdNetwork>.Empty, new AnalyticsBackendStandIn(""));
+      var (one, no) = (ImmutableHashSet.Create(n), ImmutableHashSet<AdNetwork>.Empty);
+      b ??= new AnalyticsBackendStandIn("");
       var cfg = new LORVARELConfig(false, new LORVARELConfig.ForceInitAdNetworks(no), ImmutableDictionary<AdNetwork, Type>.Empty.Add(n, banner),
-        one, one, no, null, default, F.t(lm(1), lm(2), lm(3), lm(4), lm(5), lm(6), lm(7), lm(8)), new MobFoxCfg("pid"), revmob, null, null);
-      var analytics = new LORVARELAnalytics(new LORVARELAnalyticsSettings(ImmutableHashSet<string>.Empty), be, be);
+        one, one, ImmutableHashSet.Create(AdNetwork.SuperAwesome), null, default, F.t(lm(1), lm(2), lm(3), lm(4), lm(5), lm(6), lm(7), lm(8)), new MobFoxCfg("pid"), revmob,
+        new SmaatoCfg(77, 1, 2, 3, 4, true, "q", "k"), new SuperAwesomeCfg(
+          ImmutableArray.Create(new Banner(new AdId(11), default), new Banner(new AdId(12), BannerSize.MPU_300_250)),
+          new AdId(21), new AdId(22), new AdId(23), true));
+      var analytics = new LORVARELAnalytics(new LORVARELAnalyticsSettings(ImmutableHashSet<string>.Empty), b, b);
       return AdNetworkProvider.factories.First(f => f.adNetwork == n)
         .create(new AdNetworkProvider.FactoryInitDependencies(cfg, analytics, default), default).get;
     }
@@ -127,13 +129,12 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     [Theory, InlineData(true), InlineData(false)]
     public void LoopMeDebugListenersIfLoggingAtInit(bool logging) {
-      Application.logMessageReceived += (c, s, t) => unityLog.Add(c);
       LORVARELGame.adNetworkLogging.value = logging;
       var _ = create(AdNetwork.LoopMe3).bannerFns.get.get;
       LORVARELGame.adNetworkLogging.value = false;
       on("onAdDisplayed", "onAdLoadFailed");
       Assert.Equal(logging ? new[] { "[LoopMe3] banner adDisplayed", "[LoopMe3] banner adLoadFailed: m" } : new string[0],
-        unityLog.Where(l => l.StartsWith("[LoopMe3]")));
+        logs.Select(l => l.message).Where(l => l.StartsWith("[LoopMe3]")));
     }
 
     [Fact]

@@ -70,7 +70,6 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     [Fact]
     public void RevMobConsoleEntries() {
-      Application.logMessageReceived += (c, s, t) => unityLog.Add(c);
       var _ = revMob().bannerFns.get.get;
       dc.show();
       Assert.DoesNotContain("RevMob setupBanners/Fetch Banner", dc.entryNames);
@@ -78,7 +77,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       dc.show();
       foreach (var e in new[] { " setupBanners/Fetch Banner", "/Preload banner Bottom", "/Create interstitial",
         "/Show Interstitial", "/Create Rewarded Video", "/Release Rewarded Video", "/Print Env Info" }) dc.run("RevMob" + e);
-      Assert.Contains("app id: app, platform: Android, listener: RevMob Callbacks Listener", unityLog.Last());
+      Assert.Contains("app id: app, platform: Android, listener: RevMob Callbacks Listener", logs.Last().message);
       var (bs, fs) = (RevMobHost.banners, RevMobHost.fullscreens);
       fs[0].hostReceive();
       dc.run("RevMob/Unload preloaded banner");

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Immutable;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using com.beltelor.LORVARELGame.Vendor.SentryAndroid;
 using com.beltelor.LORVARELLib.Data;
@@ -28,13 +26,7 @@ namespace com.beltelor.LORVARELGame.Tests {
   public class SentryTests : EngineTest {
     [Fact]
     public void sendPing() {
-      var free = new TcpListener(IPAddress.Loopback, 0);
-      free.Start();
-      var port = ((IPEndPoint) free.LocalEndpoint).Port;
-      free.Stop();
-      using var http = new HttpListener();
-      http.Prefixes.Add($"http://127.0.0.1:{port}/");
-      http.Start();
+      using var http = localHttp(out var port);
       var ctx = http.GetContextAsync();
       Application.platform = RuntimePlatform.Android;
       var dsn = DSN.fromStr($"http://k@127.0.0.1:{port}/sub/9").rightValue.get;

@@ -1,14 +1,12 @@
 using System;
 using System.IO;
-using System.Reflection;
 using Xunit;
 
 namespace com.beltelor.LORVARELGame.Tests {
   public class StartTests : EngineTest {
     [Fact]
     public void exampleOpensTheConsoleAndRunsTheNamedEntries() {
-      typeof(LORVARELGame).GetField("gameStartCalled", BindingFlags.Static | BindingFlags.NonPublic)
-        .SetValue(null, false);
+      resetGameStart();
       var output = new StringWriter();
       var stdout = Console.Out;
       Console.SetOut(output);

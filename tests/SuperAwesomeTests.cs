@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.Analytics;
@@ -7,27 +6,26 @@ using Xunit;
 using static com.beltelor.LORVARELGame.Tests.SmaatoTests;
 
 namespace com.beltelor.LORVARELGame.Tests {
-  public class SuperAwesomeTests : EngineTest {
+  public class SuperAwesomeTests : AdNetTest {
     static SAAdUnit I => SuperAwesomeHost.interstitial;
 
     [Fact]
     public void interstitialLoadsAndPlays() {
-      var i = make(SuperAwesomeAdNet.factory).interstitialFns.get.get.init;
-      var s = watch(i);
-      var e = new List<string>();
+      var i = create(AdNetwork.SuperAwesome).interstitialFns.get.get.init;
+      var s = track(i);
       i.startFetch();
       I.hostLoaded(21);
-      ((ShowInterstitialFn) s[0]).show(rep(e));
+      ((ShowInterstitialFn) s[0]).show(report);
       I.hostClicked(21);
       I.hostClosed(21);
-      Assert.Equal(new[] { "shown", "clicked", "closed" }, e);
+      Assert.Equal(new[] { "shown", "clicked", "closed" }, log);
       Assert.True(I.parentalGate);
     }
 
     [Fact]
     public void interstitialHearsItsOwnIdAndAnAdAlreadyThere() {
-      var i = make(SuperAwesomeAdNet.factory).interstitialFns.get.get.init;
-      var s = watch(i);
+      var i = create(AdNetwork.SuperAwesome).interstitialFns.get.get.init;
+      var s = track(i);
       i.startFetch();
       I.hostLoaded(99);
       I.hostFailedToLoad(21);
@@ -41,8 +39,8 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     [Fact]
     public void bannersFailOnlyWhenNoneHasAnAdAndPlayTheFirstThatHasOne() {
-      var b = make(SuperAwesomeAdNet.factory).bannerFns.get.get.init;
-      var s = watch(b);
+      var b = create(AdNetwork.SuperAwesome).bannerFns.get.get.init;
+      var s = track(b);
       var bs = SuperAwesomeHost.banners;
       int?[] showing() => bs.Select(x => x.unit.showing).ToArray();
       b.startFetch();
@@ -66,30 +64,29 @@ namespace com.beltelor.LORVARELGame.Tests {
     [Fact]
     public void appWallReportsItsFetchesAndPlaysOnce() {
       var be = new AnalyticsBackendStandIn("c");
-      var w = make(SuperAwesomeAdNet.factory, be).offerwall.get.get;
+      var w = create(AdNetwork.SuperAwesome, b: be).offerwall.get.get;
       var u = SuperAwesomeHost.appWall;
-      var e = new List<string>();
       w.load();
       u.hostFailedToLoad(22);
       w.load();
       u.hostLoaded(22);
       w.load();
       var had = w.available.value;
-      w.show(rep(e));
+      w.show(report);
       Assert.Equal(
         new[] { "Start", "Fail", "Start", "Done", "Start", "Done" },
         be.sent.Where(x => x.name == "LORVARELAds_AdFetch").Select(x => x.parameters[2].Value)
       );
       Assert.True(had);
       Assert.False(w.available.value);
-      Assert.Equal(new[] { "shown" }, e);
+      Assert.Equal(new[] { "shown" }, log);
       Assert.True(u.backButton);
     }
 
     [Fact]
     public void videoYieldsWhetherItWasWatched() {
-      var r = make(SuperAwesomeVideoAdNet.factory).rewardedFns.get.get.init;
-      var s = watch(r);
+      var r = create(AdNetwork.SuperAwesomeVideo).rewardedFns.get.get.init;
+      var s = track(r);
       var u = SuperAwesomeHost.video;
       r.startFetch();
       u.hostLoaded(23);
