@@ -32,6 +32,7 @@ namespace com.beltelor.LORVARELGame.Example {
       var device = new Device();
       AndroidJavaHost.registerClass("com.unity3d.player.UnityPlayer", device);
       AndroidJavaHost.registerClass("com.beltelor.tlplib.referrer.InstallReferrerReceiver", device);
+      AndroidJavaHost.registerClass("com.beltelor.tlplib.LORVARELBridge", device);
 
       // Without a DSN there is no error-reporting entry, so no ping is sent.
       var dsn = Environment.GetEnvironmentVariable(SENTRY_DSN_ENV);
@@ -96,7 +97,8 @@ namespace com.beltelor.LORVARELGame.Example {
 
     /// <summary>
     /// The Android device, as the Java classes the game asks for answer: the activity, its package
-    /// info and telephony, and the install referrer that the store left.
+    /// info and telephony, the install referrer that the store left, and the country of the last
+    /// known location.
     /// </summary>
     sealed class Device {
       public readonly string versionName = "1.0.0";
@@ -109,6 +111,8 @@ namespace com.beltelor.LORVARELGame.Example {
       public string getNetworkCountryIso() => "lt";
       public int getPhoneType() => 1;
       public string getReferrer(object activity) => "utm_source=example&utm_medium=start";
+      public void countryCodeFromLastKnownLocation(AndroidJavaProxy listener) =>
+        listener.Invoke("onCountryCode", new object[] { "lt" });
     }
 
     static LoopMeCfg loopMe(int slot) => new LoopMeCfg($"banner{slot}", $"interstitial{slot}", $"rewarded{slot}");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -38,10 +39,14 @@ namespace com.beltelor.LORVARELGame.Tests {
     int getPhoneType() => 1;
     void countryCodeFromLastKnownLocation(AndroidJavaProxy l) =>
       l.Invoke(loc == null ? "onError" : "onCountryCode", new object[] { loc ?? "e" });
+    public List<object> firebaseReports = new();
+    bool isSingletonInitialized() => true;
+    void report(AndroidJavaObject t) => firebaseReports.Add(t.player);
 
     public Phone android() {
       foreach (var c in new[] { "com.unity3d.player.UnityPlayer", "io.rocq.sdk.RocqAnalytics",
-        "com.beltelor.tlplib.referrer.InstallReferrerReceiver", "com.beltelor.tlplib.LORVARELBridge" })
+        "com.beltelor.tlplib.referrer.InstallReferrerReceiver", "com.beltelor.tlplib.LORVARELBridge",
+        "com.google.firebase.crash.FirebaseCrash" })
         AndroidJavaHost.registerClass(c, this);
       Application.platform = RuntimePlatform.Android;
       return this;

@@ -101,7 +101,10 @@ namespace com.beltelor.LORVARELGame.Tests {
 
     [Fact]
     public void androidEntries() {
-      new Phone().android();
+      var phone = new Phone().android();
+      AndroidJavaHost.registerConstructor("java.lang.StackTraceElement", a => string.Join(":", a));
+      AndroidJavaHost.registerConstructor("com.beltelor.tlplib.crash_reporting.UnityError",
+        a => $"{a[0]} at {string.Join(",", ((AndroidJavaObject[]) a[1]).Select(e => e.player))}");
       Debug.isDebugBuild = true;
       game();
       dc.show();
@@ -110,6 +113,10 @@ namespace com.beltelor.LORVARELGame.Tests {
       Assert.Equal(new[] { "Some(us)", "Some(gb)", "GSM", "Some(us)", "Some(utm_source=s)" }, r.Take(5));
       Assert.Contains("Some(fr)", r[5]);
       Assert.Contains("source: Some(s)", r[6]);
+      Assert.Equal(new[] { "True", "", "" },
+        runAll(er, "FirebaseCrash initialized?", "Firebase test report", "Firebase test report wo stacktrace"));
+      const string t = "Warning: DConsole test at com.test.dconsole:TestReport";
+      Assert.Equal(new[] { t + ":test.cs:100", t + "WOStacktrace::-1" }, phone.firebaseReports);
       dc.run(er + "Generate example Android backtrace");
       Assert.Contains(logLines, l => l.StartsWith("Log [LORVARELGame] ABT: "));
     }

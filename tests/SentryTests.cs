@@ -47,16 +47,18 @@ namespace com.beltelor.LORVARELGame.Tests {
     public void instanceOnlyOnAndroid(RuntimePlatform p, bool some) =>
       Assert.Equal(some, new Fresh(p).S(typeof(SentryAndroidAPI), "instance").isSome);
 
+    // Java objects are dynamic so that it also plays the bridge of a Fresh process.
     class SB {
       public List<string> calls = new();
-      public List<J> levels = new();
-      string getDSN() => "";
-      void setStaticTags(J m) => calls.Add($"T {m.player}");
-      void setStaticExtras(J m) => calls.Add($"E {m.player}");
-      void setUser(string i, string n, string ip, string e, J x) => calls.Add($"U {i}/{n}/{ip}/{e}/{x == null}");
+      public List<object> levels = new();
+      public string dsn = "";
+      string getDSN() => dsn;
+      void setStaticTags(dynamic m) => calls.Add($"T {m.player}");
+      void setStaticExtras(dynamic m) => calls.Add($"E {m.player}");
+      void setUser(string i, string n, string ip, string e, dynamic x) => calls.Add($"U {i}/{n}/{ip}/{e}/{x == null}");
       object getSentryStackTraceElems(string[] m, string[] f, int[] l) =>
         $"{string.Join(",", m)}|{string.Join(",", f.Select(s => s ?? "null"))}|{string.Join(",", l)}";
-      void report(J st, string msg, J lv, string c, J t, J x) {
+      void report(dynamic st, string msg, dynamic lv, string c, dynamic t, dynamic x) {
         levels.Add(lv);
         calls.Add($"R {st.player} {msg} {c} {t.player} {x.player}");
       }
@@ -86,6 +88,29 @@ namespace com.beltelor.LORVARELGame.Tests {
         $"R UnityEngine.Debug.Log|null|-1 m2 unknown {screen},k2=v x=2"
       }, sb.calls);
       Assert.Equal(new[] { ERROR.java, WARNING.java }, sb.levels);
+    }
+
+    // instance and init are once per process: run in a Fresh one.
+    [Fact]
+    public void initRegistersOnlyTheEntryOfTheBridgesDsn() {
+      var f = new Fresh(RuntimePlatform.Android);
+      var sb = new SB { dsn = "http://k:s@sentry.local/3" };
+      f.call(typeof(AndroidJavaHost), "registerClass", "com.beltelor.sentry_android.SentryAndroidBridge", sb);
+      f.call(typeof(AndroidJavaHost), "registerConstructor", "java.util.HashMap", (Func<object[], object>) (_ => new JMap()));
+      var erd = f.T(typeof(LORVARELGame.ErrorReportingData));
+      var entries = Array.CreateInstance(erd, 3);
+      for (var i = 0; i < 3; i++) entries.SetValue(Activator.CreateInstance(erd,
+        Activator.CreateInstance(f.T(typeof(ErrorReporter.AppInfo)), "b", f.S(typeof(GeneratedBuildInfo), "bundleVersion"), $"app{i}"),
+        f.call(typeof(DSN), "fromStr", $"http://k@sentry.local/{i + 2}").rightValue.get, false, null, null, false
+      ), i);
+      f.T(typeof(Init.LORVARELSettings)).GetProperty("errorReportingData").SetValue(null, typeof(ImmutableArray).GetMethods()
+        .Single(m => m.Name == "Create" && m.GetParameters() is [{ ParameterType.IsArray: true }])
+        .MakeGenericMethod(erd).Invoke(null, new object[] { entries }));
+      f.call(typeof(Init.LORVARELErrorReporting), "init");
+      f.call(typeof(Debug), "LogError", "boom");
+      Assert.Equal(new[] { "T App:BundleIdentifier=b,App:ProductName=app1,App:BundleVersion=1.0.0,App:Platform=Android", "E " },
+        sb.calls.Take(2));
+      Assert.Single(sb.calls, c => c.StartsWith("R "));
     }
 
     [Fact]

@@ -99,6 +99,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       u.hostClosed(23);
       Assert.True(watched.value.get);
       Assert.False(closed.value.get);
+      Assert.False(show().value.get);
       Assert.Equal(new[] { 23 }, u.loadRequests);
       Assert.True(u.parentalGate);
     }

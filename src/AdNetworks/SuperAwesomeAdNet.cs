@@ -103,10 +103,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           Fn<Future<bool>> showAndListenForResult = () =>
             Future<bool>.async((p, f) => {
               // The video ends before it is closed, so a watched video yields true and one closed
-              // early yields false.
+              // early yields false, as does one that the SDK fails to show.
               var subscription = video.events.subscribe(evt => {
                 if (evt == SuperAwesome.SAEvent.adEnded) p.tryComplete(true);
-                else if (evt == SuperAwesome.SAEvent.adClosed) p.tryComplete(false);
+                else if (evt == SuperAwesome.SAEvent.adClosed || evt == SuperAwesome.SAEvent.adFailedToShow)
+                  p.tryComplete(false);
               });
               f.onComplete(_ => subscription.unsubscribe());
               video.play();

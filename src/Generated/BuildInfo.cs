@@ -13,8 +13,8 @@ namespace com.beltelor.LORVARELGame {
 
   /// <summary>The optional SDKs that are part of this build.</summary>
   public static class Parts {
-    /// <summary>Firebase's SDK is not in this build, so crash reports use the no-op.</summary>
-    public const bool firebase = false;
+    /// <summary>Firebase's SDK is part of this build; on Android its Java class takes crash reports.</summary>
+    public const bool firebase = true;
   }
 
   /// <summary>The build's scripting define symbols, as values code can test.</summary>

@@ -47,11 +47,11 @@ namespace com.beltelor.LORVARELLib.Components.DebugConsole {
     /// <summary>
     /// Runs the entry and returns what the console shows. An exception from the entry is logged
     /// through the engine, as the engine logs exceptions thrown from UI callbacks, and its text
-    /// is shown.
+    /// is shown. For a name that no entry has, the console says so.
     /// </summary>
     public string run(string groupSlashName) {
       var entry = entries.FirstOrDefault(e => e.fullName == groupSlashName);
-      if (entry == null) throw new ArgumentException($"No debug console entry '{groupSlashName}'");
+      if (entry == null) return $"No debug console entry '{groupSlashName}'";
       try {
         return entry.run();
       }
