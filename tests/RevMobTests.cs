@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using com.beltelor.LORVARELGame.AdNetworks;
 using com.beltelor.LORVARELGame.Configuration;
@@ -15,9 +16,8 @@ namespace com.beltelor.LORVARELGame.Tests {
     /// isShown/isReleased
     static string st(RevMobAd a) => $"{a.isShown}/{a.isReleased}";
 
-    [Fact]
-    public void RevMobInterstitialWaitsForSession() {
-      var w = watch(revMob().interstitialFns.get.get.init);
+    /// No fullscreen is made before the session starts; the first one fails, the second loads.
+    IReadOnlyList<RevMobFullscreen> failFirstThenReceive<A>(Ws<A> w) {
       w.fetch();
       Assert.Empty(RevMobHost.fullscreens);
       RevMobHost.startSession();
@@ -25,6 +25,13 @@ namespace com.beltelor.LORVARELGame.Tests {
       fs[0].hostFail();
       w.fetch();
       fs[1].hostReceive();
+      return fs;
+    }
+
+    [Fact]
+    public void RevMobInterstitialWaitsForSession() {
+      var w = watch(revMob().interstitialFns.get.get.init);
+      var fs = failFirstThenReceive(w);
       w.ad.show(report);
       Engine.step(9.5f);
       log.Add(st(fs[1]));
@@ -35,13 +42,7 @@ namespace com.beltelor.LORVARELGame.Tests {
     [Fact]
     public void RevMobRewardedCompletesOnFinish() {
       var w = watch(revMob().rewardedFns.get.get.init);
-      w.fetch();
-      Assert.Empty(RevMobHost.fullscreens);
-      RevMobHost.startSession();
-      var fs = RevMobHost.fullscreens;
-      fs[0].hostFail();
-      w.fetch();
-      fs[1].hostReceive();
+      var fs = failFirstThenReceive(w);
       var f = w.ad.show();
       log.Add($"{st(fs[1])} {f.value}");
       fs[1].hostFinish();
