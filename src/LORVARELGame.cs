@@ -349,17 +349,19 @@ namespace com.beltelor.LORVARELGame
             var coroutineData = F.none<Tpl<float, LORVARELLib.Concurrent.Coroutine>>();
             disabledObs.subscribe(disabled => {
                 if (log.isDebug()) log.debug($"Disable Game Sound change: disabled={disabled}");
+                var fading = coroutineData.fold(false, t => !t._2.finished);
                 // Stop a fade that is still running, so two coroutines never write
                 // AudioListener.volume at the same time.
                 foreach (var t in coroutineData) {
                     t._2.stop();
                 }
-                var currentLevel = AudioListener.volume;
-                // Restart from the level the previous fade began at, so toggling off and on before
-                // a fade finishes does not keep the half-faded volume as its target.
+                // While a fade still runs the volume is half-faded, so the level kept before stays.
+                var currentLevel = disabled && !fading ? AudioListener.volume : coroutineData.fold(1f, t => t._1);
+                // Restart from the level kept before, so toggling off and on before a fade finishes
+                // does not keep the half-faded volume as its target.
                 var coroutine = ASync.StartCoroutine(
                     soundCoroutine(0.2f, disabled ? 0 : coroutineData.fold(1f, t => t._1)));
-                // Store the volume from before this fade began, so a later re-enable can return to
+                // Store the volume from before disabling began, so a later re-enable can return to
                 // it. The first time, with no earlier fade, re-enabling fades to 1.
                 coroutineData = F.t(currentLevel, coroutine).some();
             });

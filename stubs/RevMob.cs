@@ -16,6 +16,7 @@
 //   RewardedVideoNotCompletelyLoaded(string "")  rewarded video failed to load: hostFail()
 //   RewardedVideoStarted(string "")         ShowRewardedVideo() on a loaded rewarded video
 //   RewardedVideoFinished(string "")        rewarded video watched to its end: hostFinish()
+//   UserClosedTheAd(string adType)          the user closed a shown ad: hostClose()
 // adType is "Banner" (RevMobBanner), "Fullscreen" (CreateFullscreen) or "" (CreateRewardedVideo).
 // A released ad sends nothing more.
 using System;
@@ -115,6 +116,13 @@ public abstract class RevMobAd {
     showWhenLoaded = false;
     isShown = true;
     send(showMessage, showArg);
+  }
+
+  // Stand-in only: the user closes the shown ad.
+  public void hostClose() {
+    if (!isShown) return;
+    Hide();
+    send("UserClosedTheAd", adType);
   }
 
   public void Hide() {

@@ -160,7 +160,7 @@ namespace com.beltelor.LORVARELGame.Tests {
       s.push(false);
       Engine.step(0.1f);
       fade(true, 0.25f, 0);
-      fade(false, 0.25f, 0.5f);
+      fade(false, 0.5f, 1);
     }
 
     [Fact]

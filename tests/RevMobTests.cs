@@ -47,16 +47,29 @@ namespace com.beltelor.LORVARELGame.Tests {
       log.Add($"{st(fs[1])} {f.value}");
       fs[1].hostFinish();
       Engine.step(10f);
-      Assert.Equal(new[] { "Fail", "Ad", "True/False None", "False/True Some(True)", "False/True" },
-        log.Append($"{st(fs[1])} {f.value}").Append(st(fs[0])));
+      log.Add($"{st(fs[1])} {f.value}");
+      // Closed before its end: no reward.
+      w.fetch();
+      fs[2].hostReceive();
+      f = w.ad.show();
+      fs[2].hostClose();
+      Assert.Equal(new[] { "Fail", "Ad", "True/False None", "False/True Some(True)", "Ad", "Some(False)", "False/True" },
+        log.Append($"{f.value}").Append(st(fs[0])));
     }
 
     [Theory, InlineData(Type.Top, true), InlineData(Type.Bottom, false)]
     public void RevMobBannerAtCfgRect(Type t, bool reload) {
       var w = watch(revMob(reload, t).bannerFns.get.get.init);
+      var bs = RevMobHost.banners;
+      // The console's banner shares the listener, but no fetch waits for its results.
+      dc.show();
+      dc.run("RevMob/Preload banner Top");
+      bs[0].hostFail();
+      bs[0].hostReceive();
       w.fetch();
-      var bn = RevMobHost.banners.Single();
-      bn.hostFail();
+      bs[1].hostFail();
+      w.fetch();
+      var bn = bs[2];
       bn.hostReceive();
       w.ad.show();
       log.Add(st(bn));
@@ -64,9 +77,9 @@ namespace com.beltelor.LORVARELGame.Tests {
       log.Add(st(bn));
       w.fetch();
       w.ad.show();
-      RevMobHost.banners[1].hostReceive();
+      bs[3].hostReceive();
       Assert.Equal(t == Type.Top ? top : bottom, bn.rect);
-      Assert.Equal(new[] { "Fail", "Ad", "True/False", $"False/{reload}", "Ad", $"{!reload}/False" }, log.Append(st(RevMobHost.banners[1])));
+      Assert.Equal(new[] { "Fail", "Ad", "True/False", $"False/{reload}", "Ad", $"{!reload}/False" }, log.Append(st(bs[3])));
     }
 
     [Fact]

@@ -25,7 +25,9 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     /// <summary>Starts it now: it runs up to its first yield before this returns.</summary>
     public static Coroutine StartCoroutine(IEnumerator coroutine) {
       var b = behaviour;
-      return new Coroutine(b, b.StartCoroutine(coroutine));
+      var c = new Coroutine(b);
+      c.unityCoroutine = b.StartCoroutine(c.track(coroutine));
+      return c;
     }
 
     /// <summary>Runs action once `seconds` of scaled game time have passed.</summary>
@@ -43,14 +45,19 @@ namespace com.beltelor.LORVARELLib.Concurrent {
   /// <summary>A running coroutine of the engine that can be stopped.</summary>
   public sealed class Coroutine {
     readonly MonoBehaviour host;
-    readonly UnityEngine.Coroutine unityCoroutine;
+    internal UnityEngine.Coroutine unityCoroutine;
+    /// <summary>True once it has run to its end or been stopped.</summary>
+    public bool finished { get; private set; }
 
-    public Coroutine(MonoBehaviour host, UnityEngine.Coroutine unityCoroutine) {
-      this.host = host;
-      this.unityCoroutine = unityCoroutine;
+    internal Coroutine(MonoBehaviour host) { this.host = host; }
+
+    internal IEnumerator track(IEnumerator coroutine) {
+      while (coroutine.MoveNext()) yield return coroutine.Current;
+      finished = true;
     }
 
     public void stop() {
+      finished = true;
       if (host != null && unityCoroutine != null) host.StopCoroutine(unityCoroutine);
     }
   }

@@ -98,7 +98,15 @@ internal class RevMobAdNet : AdNetworkProviderHelpers {
         if (isDebug) rdebug($"Creating revmob banner for {type}");
         Fn<RevMobBanner> createBanner = () => data.revmob.CreateBanner((int) rect.xMin, (int) rect.yMin, (int) rect.width, (int) rect.height);
 
-        Action fetch = () => bannerOpt = createBanner().some();
+        // Set by a fetch until its result comes; the listener's events carry no banner, so only a
+        // fetch still waiting takes one.
+        var fetching = false;
+        Action fetch = () => {
+          // The banner of an earlier fetch is released before it is replaced.
+          foreach (var b in bannerOpt) b.Release();
+          fetching = true;
+          bannerOpt = createBanner().some();
+        };
 
         var showHideFns = new BannerShowHideFns(
           show: () => {
@@ -120,13 +128,17 @@ internal class RevMobAdNet : AdNetworkProviderHelpers {
         );
 
         var cacheResult = new Subject<CacheResult>();
-        // These subscriptions are shared callbacks, so any banner load on this listener marks this
-        // banner as present and pushes a result.
+        // These subscriptions are shared callbacks, so a banner load on this listener counts for
+        // this banner only while its fetch waits, and each fetch pushes one result.
         data.callbacks.bannerReceived.subscribe(_ => {
+          if (!fetching) return;
+          fetching = false;
           hasBanner = true;
           cacheResult.push(CacheResult.Ad);
         });
         data.callbacks.bannerFailed.subscribe(_ => {
+          if (!fetching) return;
+          fetching = false;
           cacheResult.push(CacheResult.Fail);
         }); 
 
@@ -202,10 +214,10 @@ internal class RevMobAdNet : AdNetworkProviderHelpers {
               cached => {
                 if (cached) cacheResult.push(AdStatus<ShowRewardedFn>.GotAd.a(new ShowRewardedFn(() => {
                   // The future is taken before ShowRewardedVideo so an incentivizedFinished event
-                  // raised during the show is not missed; it completes only when the video
-                  // finishes, never with false.
-                  var gaveReward = data.callbacks.incentivizedFinished
-                    .toFuture().map(__ => true);
+                  // raised during the show is not missed; it completes with true when the video
+                  // finishes, or with false when the user closes it first.
+                  var gaveReward = data.callbacks.incentivizedFinished.map(__ => true)
+                    .join(data.callbacks.adClosed.map(__ => false)).toFuture();
 
                   rewarded.ShowRewardedVideo();
                   // As with interstitials, the video is released 10 seconds after showing, whether

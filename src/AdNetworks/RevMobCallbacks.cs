@@ -23,7 +23,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       _bannerReceived = new Subject<Unit>(), _bannerFailed = new Subject<Unit>(),
       _interstitialReceived = new Subject<Unit>(), _interstitialFailed = new Subject<Unit>(),
       _incentivizedReceived = new Subject<Unit>(), _incentivizedFailed = new Subject<Unit>(),
-      _incentivizedFinished = new Subject<Unit>();
+      _incentivizedFinished = new Subject<Unit>(), _adClosed = new Subject<Unit>();
 
     public IObservable<Unit> bannerReceived => _bannerReceived;
     public IObservable<Unit> bannerFailed => _bannerFailed;
@@ -33,6 +33,8 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     public IObservable<Unit> incentivizedFailed => _incentivizedFailed;
     /// <summary>A rewarded video was watched to its end.</summary>
     public IObservable<Unit> incentivizedFinished => _incentivizedFinished;
+    /// <summary>The user closed an ad; a rewarded video closed before its end gives no reward.</summary>
+    public IObservable<Unit> adClosed => _adClosed;
 
     public RevMobCallbacks() {
       sessionStarted = Future<Unit>.async(out sessionStartedPromise);
@@ -91,10 +93,15 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       _incentivizedFinished.push(F.unit);
     }
 
+    [UsedImplicitly]
+    void UserClosedTheAd(string adType) {
+      log(nameof(UserClosedTheAd), adType);
+      _adClosed.push(F.unit);
+    }
+
     // The SDK sends these too; the game only logs them.
     [UsedImplicitly] void AdDisplayed(string adType) => log(nameof(AdDisplayed), adType);
     [UsedImplicitly] void UserClickedInTheAd(string adType) => log(nameof(UserClickedInTheAd), adType);
-    [UsedImplicitly] void UserClosedTheAd(string adType) => log(nameof(UserClosedTheAd), adType);
     [UsedImplicitly] void VideoStarted(string arg) => log(nameof(VideoStarted), arg);
     [UsedImplicitly] void RewardedVideoStarted(string arg) => log(nameof(RewardedVideoStarted), arg);
   }

@@ -117,6 +117,9 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       public string asString() => size.ToString();
 
       public void load() {
+        // The native banner of an earlier load is closed before it is replaced, so it is not left
+        // open.
+        close();
         banner = createBanner(
           AdNetwork.SuperAwesome, id, position, size, SuperAwesomeCfg.BannerColor.TRANSPARENT,
           parentalGate, testMode, (id, evt) => {

@@ -20,7 +20,10 @@ namespace com.beltelor.LORVARELGame.AdNetworks.waterfall_controller {
     /// different order are unequal.
     /// </summary>
     public bool Equals(DebugState<A> other) {
-      return hasAd == other.hasAd && waterfall.SequenceEqual(other.waterfall);
+      return hasAd == other.hasAd && (
+        waterfall == other.waterfall
+        || waterfall != null && other.waterfall != null && waterfall.SequenceEqual(other.waterfall)
+      );
     }
 
     public override bool Equals(object obj) {
@@ -29,13 +32,12 @@ namespace com.beltelor.LORVARELGame.AdNetworks.waterfall_controller {
     }
 
     /// <summary>
-    /// Hashes the list reference, not its contents, so equal snapshots built from separate lists
-    /// may hash differently.
+    /// Hashes the list's contents in order, as Equals compares them.
     /// </summary>
     public override int GetHashCode() {
       unchecked {
         // Handles a null waterfall, as in a default-constructed struct, by hashing it as 0.
-        return (hasAd.GetHashCode()*397) ^ (waterfall != null ? waterfall.GetHashCode() : 0);
+        return (hasAd.GetHashCode()*397) ^ (waterfall != null ? waterfall.Aggregate(0, (h, e) => h*397 ^ e.GetHashCode()) : 0);
       }
     }
 
