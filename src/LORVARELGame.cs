@@ -359,8 +359,7 @@ namespace com.beltelor.LORVARELGame
                 var currentLevel = disabled && !fading ? AudioListener.volume : coroutineData.fold(1f, t => t._1);
                 // Restart from the level kept before, so toggling off and on before a fade finishes
                 // does not keep the half-faded volume as its target.
-                var coroutine = ASync.StartCoroutine(
-                    soundCoroutine(0.2f, disabled ? 0 : coroutineData.fold(1f, t => t._1)));
+                var coroutine = ASync.StartCoroutine(soundCoroutine(0.2f, disabled ? 0 : currentLevel));
                 // Store the volume from before disabling began, so a later re-enable can return to
                 // it. The first time, with no earlier fade, re-enabling fades to 1.
                 coroutineData = F.t(currentLevel, coroutine).some();

@@ -23,12 +23,7 @@ namespace com.beltelor.LORVARELLib.Concurrent {
     }
 
     /// <summary>Starts it now: it runs up to its first yield before this returns.</summary>
-    public static Coroutine StartCoroutine(IEnumerator coroutine) {
-      var b = behaviour;
-      var c = new Coroutine(b);
-      c.unityCoroutine = b.StartCoroutine(c.track(coroutine));
-      return c;
-    }
+    public static Coroutine StartCoroutine(IEnumerator coroutine) => new Coroutine(behaviour, coroutine);
 
     /// <summary>Runs action once `seconds` of scaled game time have passed.</summary>
     public static Coroutine WithDelay(float seconds, Action action) =>
@@ -45,13 +40,16 @@ namespace com.beltelor.LORVARELLib.Concurrent {
   /// <summary>A running coroutine of the engine that can be stopped.</summary>
   public sealed class Coroutine {
     readonly MonoBehaviour host;
-    internal UnityEngine.Coroutine unityCoroutine;
+    readonly UnityEngine.Coroutine unityCoroutine;
     /// <summary>True once it has run to its end or been stopped.</summary>
     public bool finished { get; private set; }
 
-    internal Coroutine(MonoBehaviour host) { this.host = host; }
+    internal Coroutine(MonoBehaviour host, IEnumerator coroutine) {
+      this.host = host;
+      unityCoroutine = host.StartCoroutine(track(coroutine));
+    }
 
-    internal IEnumerator track(IEnumerator coroutine) {
+    IEnumerator track(IEnumerator coroutine) {
       while (coroutine.MoveNext()) yield return coroutine.Current;
       finished = true;
     }
