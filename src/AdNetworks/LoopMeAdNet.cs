@@ -118,7 +118,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
 
       // Rewarded
       setupRewarded: data => {
-        var rewarded = new LoopMeInterstitial(data.cfg.rewardedAppKey, data.rewaredListener);
+        var rewarded = new LoopMeInterstitial(data.cfg.rewardedAppKey, data.rewardedListener);
         var onAvailabilityChange = new Subject<CacheResult>();
         Fn<Future<bool>> showAndListenForResult = () =>
           Future<bool>.async((p, f) => {
@@ -128,21 +128,21 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
             Action onCompleted = () => p.tryComplete(true);
             Action onDismiss = () => p.tryComplete(false);
 
-            data.rewaredListener.adDismissed += onDismiss;
-            data.rewaredListener.adRewardActionCompleted += onCompleted;
+            data.rewardedListener.adDismissed += onDismiss;
+            data.rewardedListener.adRewardActionCompleted += onCompleted;
             // Detach once settled so handlers don't pile up across shows and a later show's events
             // can't reach an already completed promise.
             f.onComplete(_ => {
-              data.rewaredListener.adDismissed -= onDismiss;
-              data.rewaredListener.adRewardActionCompleted -= onCompleted;
+              data.rewardedListener.adDismissed -= onDismiss;
+              data.rewardedListener.adRewardActionCompleted -= onCompleted;
             });
 
             // Show only after subscribing, so events fired during show are not missed.
             rewarded.show();
           });
-        data.rewaredListener.adLoadSucceeded += () => onAvailabilityChange.push(CacheResult.Ad);
-        data.rewaredListener.adLoadFailed += _ => onAvailabilityChange.push(CacheResult.Fail);
-        data.rewaredListener.onExpire += () => onAvailabilityChange.push(CacheResult.Expired);
+        data.rewardedListener.adLoadSucceeded += () => onAvailabilityChange.push(CacheResult.Ad);
+        data.rewardedListener.adLoadFailed += _ => onAvailabilityChange.push(CacheResult.Fail);
+        data.rewardedListener.onExpire += () => onAvailabilityChange.push(CacheResult.Expired);
 
         return rewardedFns(
           NETWORK,
@@ -159,16 +159,16 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     /// kind, including those made from the debug console, reports through the same listener.
     /// </summary>
     private struct FactoryData {
-      public readonly LoopMeAdListener bannerListener, interstitialListener, rewaredListener;
+      public readonly LoopMeAdListener bannerListener, interstitialListener, rewardedListener;
       public readonly LoopMeCfg cfg;
 
       public FactoryData(
         LoopMeAdListener bannerListener, LoopMeAdListener interstitialListener,
-        LoopMeAdListener rewaredListener, LoopMeCfg cfg
+        LoopMeAdListener rewardedListener, LoopMeCfg cfg
       ) {
         this.bannerListener = bannerListener;
         this.interstitialListener = interstitialListener;
-        this.rewaredListener = rewaredListener;
+        this.rewardedListener = rewardedListener;
         this.cfg = cfg;
       }
     }

@@ -144,13 +144,13 @@ internal class RevMobAdNet : AdNetworkProviderHelpers {
 
         data.callbacks.sessionStarted.onComplete(_ => {
           DConsole.instance.onShow += dc => {
-            var help = dc.registrarFor($"{NETWORK} setupBanners");
-            help.register("Fetch Banner", () => fetch());
-            help.register("Has Banner?", () => hasBanner);
-            help.register("Show", () => {
+            var reg = dc.registrarFor($"{NETWORK} setupBanners");
+            reg.register("Fetch Banner", () => fetch());
+            reg.register("Has Banner?", () => hasBanner);
+            reg.register("Show", () => {
               foreach (var banner in bannerOpt) banner.Show();
             });
-            help.register("Hide", () => {
+            reg.register("Hide", () => {
               foreach (var banner in bannerOpt) banner.Hide();
             });
           };

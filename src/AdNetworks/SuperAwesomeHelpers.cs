@@ -23,7 +23,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     protected static SuperAwesome.SABannerAd createBanner(
       AdNetwork network,
       SuperAwesomeCfg.AdId placementId, 
-      SuperAwesome.SABannerPosition positon,
+      SuperAwesome.SABannerPosition position,
       SuperAwesomeCfg.BannerSize size,
       SuperAwesomeCfg.BannerColor color,
       bool parentalGateEnabled, bool testMode,
@@ -33,7 +33,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
       // Both branches are set explicitly, so a reused native instance never keeps a setting from
       // an earlier load.
       if (parentalGateEnabled) sa.enableParentalGate(); else sa.disableParentalGate();
-      sa.position = positon;
+      sa.position = position;
 
       // Sizes not listed here leave the instance at its own default size. The same holds for
       // colours.

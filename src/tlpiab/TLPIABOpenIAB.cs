@@ -221,9 +221,9 @@ namespace com.beltelor.LORVARELGame.tlpiab
                 // session marks the mapped IAP as purchased, including restores triggered by
                 // restorePurchases.
                 OpenIABEventManager.transactionRestoredEvent += sku => {
-                    var sku_iapOpt = storeSkuToIap.get(sku);
-                    if (sku_iapOpt.isSome) {
-                        var iap = sku_iapOpt.get;
+                    var iapOpt = storeSkuToIap.get(sku);
+                    if (iapOpt.isSome) {
+                        var iap = iapOpt.get;
                         var state = states.getState(iap);
                         state.setPurchased(true);
                     }

@@ -101,8 +101,8 @@ namespace com.beltelor.LORVARELGame.Vendor.SentryAndroid {
 
         // Each error builds fresh tag and extra dictionaries, so nothing from one report leaks
         // into the next.
-        return __data => {
-          var data = new SentryAPI.ErrorData(__data);
+        return errorData => {
+          var data = new SentryAPI.ErrorData(errorData);
           var tags = SentryAPI.dynamicTags();
           sendData.addExtraData.addTagsToDictionary(tags);
           var extras = new Dictionary<string, string>();
