@@ -10,7 +10,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
   public class SmaatoAdNet : AdNetworkProviderHelpers {
     const AdNetwork NETWORK = AdNetwork.Smaato;
 
-    public static readonly AdNetworkProvider.IFactory Factory =
+    public static readonly AdNetworkProvider.IFactory factory =
       new AdNetworkProvider.Factory<SmaatoCfg>(
         NETWORK, new[] { RuntimePlatform.Android },
         initData => createData(initData.cfg.smaato),
