@@ -342,7 +342,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
           // The handler subscribes on every successful create and is never removed. Opening the
           // console registers commands that show whether init has run and that can trigger it.
           DConsole.instance.onShow += dc => {
-            var registrar = dc.registrarFor($"AdNet Factory");
+            var registrar = dc.registrarFor("AdNet Factory");
             registrar.register(
               $"{adNetwork} initialized?", () => lazyInit.initialized
             );

@@ -12,16 +12,16 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     /// The prefix tells apart, in the log, which ad kind's listener fired.
     /// </summary>
     private static void setupDebugListeners(AdNetwork NETWORK, string prefix, LoopMeAdListener listener) {
-      listener.adLoadSucceeded += logger0(NETWORK, prefix + " " + "adLoadSucceeded");
-      listener.adDismissed += logger0(NETWORK, prefix + " " + "adDismissed");
-      listener.adDisplayed += logger0(NETWORK, prefix + " " + "adDisplayed");
-      listener.adInteraction += logger0(NETWORK, prefix + " " + "adInteraction");
-      listener.adLoadFailed += message => log(NETWORK, prefix + " " + "adLoadFailed", message);
-      listener.adRewardActionCompleted += logger0(NETWORK, prefix + " " + "adRewardActionCompleted");
-      listener.userLeftApplication += logger0(NETWORK, prefix + " " + "userLeftApplication");
-      listener.adReceived += logger0(NETWORK, prefix + " " + "adReceived");
-      listener.adDisplayFailed += logger0(NETWORK, prefix + " " + "adDisplayFailed");
-      listener.adWillDisplay += logger0(NETWORK, prefix + " " + "adWillDisplay");
+      listener.adLoadSucceeded += logger0(NETWORK, prefix + " adLoadSucceeded");
+      listener.adDismissed += logger0(NETWORK, prefix + " adDismissed");
+      listener.adDisplayed += logger0(NETWORK, prefix + " adDisplayed");
+      listener.adInteraction += logger0(NETWORK, prefix + " adInteraction");
+      listener.adLoadFailed += message => log(NETWORK, prefix + " adLoadFailed", message);
+      listener.adRewardActionCompleted += logger0(NETWORK, prefix + " adRewardActionCompleted");
+      listener.userLeftApplication += logger0(NETWORK, prefix + " userLeftApplication");
+      listener.adReceived += logger0(NETWORK, prefix + " adReceived");
+      listener.adDisplayFailed += logger0(NETWORK, prefix + " adDisplayFailed");
+      listener.adWillDisplay += logger0(NETWORK, prefix + " adWillDisplay");
     }
 
     public static AdNetworkProvider.IFactory factory(

@@ -18,27 +18,27 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
     public class MobFoxAdNet : AdNetworkProviderHelpers {
         public static readonly AdNetworkProvider.IFactory factory =
             new AdNetworkProvider.Factory<FactoryData>(
-                AdNetwork.MobFox, new[] {RuntimePlatform.Android},
+                NETWORK, new[] {RuntimePlatform.Android},
                 initData => {
                     var mobCfg = initData.cfg.mobFox;
 
                     // One listener instance is shared by the debug console banners and by every
-                    // banner from createBanner, so handlers added to it accumulate and each banner
+                    // banner from setupBanners, so handlers added to it accumulate and each banner
                     // event reaches all of them.
                     var bannerListener = new MobFoxBannerAdListener();
                     if (LORVARELGame.adNetworkLogging.value) {
-                        bannerListener.noFill += logger0(AdNetwork.MobFox, $"{"bannerListener"}#{"noFill"}");
-                        bannerListener.clicked += logger0(AdNetwork.MobFox, $"{"bannerListener"}#{"clicked"}");
-                        bannerListener.closed += logger0(AdNetwork.MobFox, $"{"bannerListener"}#{"closed"}");
-                        bannerListener.loaded += logger0(AdNetwork.MobFox, $"{"bannerListener"}#{"loaded"}");
-                        bannerListener.finished += logger0(AdNetwork.MobFox, $"{"bannerListener"}#{"finished"}");
-                        bannerListener.failed += loggerAct<string>(AdNetwork.MobFox, $"{"bannerListener"}#{"failed"}");
+                        bannerListener.noFill += logger0(NETWORK, "bannerListener#noFill");
+                        bannerListener.clicked += logger0(NETWORK, "bannerListener#clicked");
+                        bannerListener.closed += logger0(NETWORK, "bannerListener#closed");
+                        bannerListener.loaded += logger0(NETWORK, "bannerListener#loaded");
+                        bannerListener.finished += logger0(NETWORK, "bannerListener#finished");
+                        bannerListener.failed += loggerAct<string>(NETWORK, "bannerListener#failed");
                     }
 
                     // This runs each time the console opens, so a fresh interstitial and a fresh
                     // banner slot are created per opening; the banner listener is not recreated.
                     DConsole.instance.onShow += dc => {
-                        var c = dc.registrarFor(AdNetwork.MobFox.ToString());
+                        var c = dc.registrarFor(NETWORK.ToString());
                         var interstitial = new MobFoxInterstitial(
                             mobCfg, createInterstitialListener());
                         c.register("Load interstitial", interstitial.load);
@@ -76,7 +76,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
                     data.bannerAdListener.noFill += () => { if (!isShowing) bannerLoaded.push(CacheResult.NoFill); };
                     var banner = new MobFoxBanner(data.mobFoxCfg, data.bannerAdListener, isTop);
 
-                    return bannerFnsWithoutCheck(AdNetwork.MobFox, 
+                    return bannerFnsWithoutCheck(NETWORK, 
                         load: banner.load, 
                         show: () => {
                             banner.setVisibility(true);
@@ -111,7 +111,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
                     var interstitial = ad.flatMap(ad_ => Future.delay(
                         1.second(), F.unit
                     ).map(_ => ad_));
-                    return interstitialFns(AdNetwork.MobFox,
+                    return interstitialFns(NETWORK,
                         () => interstitial.onComplete(ad_ => ad_.load()),
                         report => {
                             // Report is subscribed before show is requested, so shown, clicked and
@@ -127,7 +127,7 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
         const AdNetwork NETWORK = AdNetwork.MobFox;
 
         /// <summary>
-        /// Shared state passed from init to createBanner and initInterstitialFns.
+        /// Shared state passed from init to setupBanners and setupInterstitials.
         /// </summary>
         struct FactoryData {
             public readonly MobFoxCfg mobFoxCfg;
@@ -146,11 +146,11 @@ namespace com.beltelor.LORVARELGame.AdNetworks {
         public static MobFoxInterstitialAdListener createInterstitialListener() {
             var listener = new MobFoxInterstitialAdListener();
             if (LORVARELGame.adNetworkLogging.value) {
-                listener.loaded += logger0(NETWORK, $"{"interstitialListener"}#{"loaded"}");
-                listener.clicked += logger0(NETWORK, $"{"interstitialListener"}#{"clicked"}");
-                listener.closed += logger0(NETWORK, $"{"interstitialListener"}#{"closed"}");
-                listener.failed += loggerAct<string>(NETWORK, $"{"interstitialListener"}#{"failed"}");
-                listener.finished += logger0(NETWORK, $"{"interstitialListener"}#{"finished"}");
+                listener.loaded += logger0(NETWORK, "interstitialListener#loaded");
+                listener.clicked += logger0(NETWORK, "interstitialListener#clicked");
+                listener.closed += logger0(NETWORK, "interstitialListener#closed");
+                listener.failed += loggerAct<string>(NETWORK, "interstitialListener#failed");
+                listener.finished += logger0(NETWORK, "interstitialListener#finished");
             }
             return listener;
         }

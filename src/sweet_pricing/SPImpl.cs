@@ -66,7 +66,7 @@ namespace com.beltelor.LORVARELGame.sweet_pricing {
       [NotNull] this IEnumerable<IAP> iaps, Variant variant
     ) => iaps.collect(
       iap => from spGroup in iap.sweetPricing
-             select new Properties(extractPricePoint(variant, spGroup, iap), "EUR")
+             select new Properties(extractPricePoint(variant, spGroup, iap), IAP.CURRENCY_CODE)
     ).Distinct().ToArray();
 
     /// <summary>
